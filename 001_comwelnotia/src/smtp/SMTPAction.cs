@@ -1,0 +1,11 @@
+namespace com.welnotia.smtp
+{
+	public enum SMTPAction
+	{
+		handled,
+		reject,
+		pass,
+		relay,
+		ixmefen
+	}
+}

@@ -1,0 +1,5 @@
+namespace com.welnotia.ixmefen.IXMEFEN {
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "2.0.50727.1433")]
+    public delegate void getExtendedPackageStatusCompletedEventHandler(object sender, getExtendedPackageStatusCompletedEventArgs e);
+}

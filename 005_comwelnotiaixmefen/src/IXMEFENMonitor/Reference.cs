@@ -1,0 +1,10 @@
+namespace com.welnotia.ixmefen.IXMEFENMonitor {
+    using System.Web.Services;
+    using System.Web.Services.Protocols;
+    using System.Xml.Serialization;
+    
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "2.0.50727.1433")]
+    public delegate void monitorDeregisterCompletedEventHandler(object sender, monitorDeregisterCompletedEventArgs e);
+}

@@ -1,0 +1,5 @@
+namespace com.welnotia.ixmefen.IXMEFENMonitor {
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "2.0.50727.1433")]
+    public delegate void monitorPingCompletedEventHandler(object sender, monitorPingCompletedEventArgs e);
+}
