@@ -101,7 +101,7 @@ namespace com.welnotia.config
     /// <param name="elemParent"></param>
     protected void ImportProperties( Hashtable tableValues, XmlElement elemParent )
     {
-      XmlNodeList propList = elemParent.GetElementsByTagName( XML_PROPERTY );
+      XmlNodeList propList = elemParent.SelectNodes( XML_PROPERTY );
       foreach ( XmlNode propNode in propList )
       {
         XmlAttribute attrName = (XmlAttribute) propNode.Attributes.GetNamedItem( XML_PROPERTY_NAME );

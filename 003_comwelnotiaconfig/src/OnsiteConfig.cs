@@ -6,7 +6,6 @@ using System.Text;
 using Microsoft.Win32;
 using System.Net.Mail;
 using LumiSoft.Net.SMTP.Client;
-using LumiSoft.Net.MIME;
 using com.welnotia.ixmefen;
 
 namespace com.welnotia.config
@@ -15,7 +14,8 @@ namespace com.welnotia.config
       {
             CoverPage = 0,
             TriggerFile,
-            Unknown
+            Unknown,
+            COVER_PAGE = CoverPage, TRIGGER = TriggerFile, NONE = CoverPage
       }
       
 
@@ -25,7 +25,8 @@ namespace com.welnotia.config
             PCL,
             PDF,
             TXT,
-            XML            
+            XML,
+            NotCoverPage = Unknown, [Obsolete] Text = TXT
       }
 
       public enum SmtpMessageType
@@ -35,7 +36,11 @@ namespace com.welnotia.config
             Test,
             UrlError,
             RecipientError,
-            SMTPProxy
+            SMTPProxy,
+            Warning,
+            INFO = Test, UnknownRecipients = RecipientError, FatalError = UrlError, GeneralError = WebserviceDown,
+            UnexpectedError = General, Error = General, AlertRecipientBcc = SMTPProxy, AlertSender = SMTPProxy,
+            WS_FAIL = SMTPProxy, WS_DELAY = SMTPProxy, IS_NOT_IXMEFEN_USER = SMTPProxy
       }
 
       public enum FieldFilterType
@@ -46,7 +51,9 @@ namespace com.welnotia.config
             NotEqual,
             NotEqualCaseSensitive,
             Contains,
-            ContainsCaseSensitive
+            ContainsCaseSensitive,
+            NONE = Disable, EQUALS = Equal, NONE_EQUAL = EqualCaseSensitive, NOT_EQUALS = NotEqual,
+            NONE_NOT_EQUAL = NotEqualCaseSensitive, CONTAINS = Contains, NONE_CONTAINS = ContainsCaseSensitive
       }
 
       /// <summary>
@@ -283,6 +290,7 @@ namespace com.welnotia.config
                               Common.FileVersion = ++Common.FileVersion;
 
                               SaveXML(ConfigPath);
+                              Common.ConfigVersion = CommonConfig.CONFIG_VERSION;
                               Modified = false;
                         }                        
                         catch(Exception e)
@@ -309,13 +317,13 @@ namespace com.welnotia.config
             }     
             
             /// <summary>
-            /// Mail goes out only when a monitor address or an explicit recipient exists. Repeat
+            /// Mail goes out only when it has a recipient (monitor, admin or explicit). Repeat
             /// WebserviceDown alerts inside the ConnectionErrorMinutes window are dropped. A failed
             /// Test send throws; other failures are silent.
             /// </summary>
             public void SendSMTPMail( string sSubject, string sTo, string sUrl, SmtpMessageType type, params string[] args )
             {
-                  if((m_cfgService.MonitorEmail != null) || (sTo != null))
+                  if((m_cfgService.MonitorEmail != null) || (m_cfgService.AdminEmail != null) || (sTo != null))
                   {                        
                         DateTime currDateTime = DateTime.Now;    
                         bool bSendMail = true;
@@ -409,6 +417,8 @@ namespace com.welnotia.config
                               {
                                     m.AddRecipient(sTo);                              
                               }
+                              if(m.To.Count == 0)
+                                    return;
 
                               m.From = m_cfgService.MailFrom;
                               m.Subject = sSubject;

@@ -354,7 +354,7 @@ namespace com.welnotia.config
         pdfform.FormFlattening = true;
         AcroFields af = pdfform.AcroFields;
 
-        ICollection fieldlist = af.Fields.Keys;
+        ICollection fieldlist = new System.Collections.Generic.List<string>( af.Fields.Keys );
         Array sortedFields = Array.CreateInstance( typeof( string ), fieldlist.Count );
         fieldlist.CopyTo( sortedFields, 0 );
         AcroFieldComparer comp = new AcroFieldComparer( af );
@@ -419,7 +419,7 @@ namespace com.welnotia.config
           foreach ( string strTerminator in COVERPAGE_TERMINATORS )
           {
             nIndex = text.IndexOf( strTerminator );
-            if ( nIndex > 0 )
+            if ( nIndex >= 0 )
             {
               bEnd = true;
               break;
@@ -457,15 +457,15 @@ namespace com.welnotia.config
         // Y first
         if ( fld1Pos[0] == fld2Pos[0] ) // same page
         {
-          // X next
-          if ( fld1Pos[2] == fld2Pos[2] ) // same X
+          // row next (lly, top first)
+          if ( fld1Pos[2] == fld2Pos[2] ) // same row
           {
-            // Y
+            // X (llx, left first)
             if ( fld1Pos[1] == fld2Pos[1] )
             {
               ret = 0;
             }
-            else if ( fld1Pos[1] < fld2Pos[1] ) // descending
+            else if ( fld1Pos[1] < fld2Pos[1] ) // ascending
             {
               ret = 1;
             }
@@ -474,7 +474,7 @@ namespace com.welnotia.config
               ret = -1;
             }
           }
-          else if ( fld1Pos[2] < fld2Pos[2] ) // ascending
+          else if ( fld1Pos[2] < fld2Pos[2] ) // descending
           {
             ret = 1;
           }
@@ -519,14 +519,17 @@ namespace com.welnotia.config
     {
       STOP_AT_FIRSTPAGE = 0,      // Stops at when the first terminator occurs on the first page
       DISARD_UNTILL_TERMINATED = 1, // Discard pages until the first page with terminator
-      KEEP_ALL = 2                  // Keep fields until the first terminator from the beginning
+      KEEP_ALL = 2,                 // Keep fields until the first terminator from the beginning
+      FIRST_PAGE = STOP_AT_FIRSTPAGE, ALL_BUT_FIRST_PAGE = DISARD_UNTILL_TERMINATED
     }
 
     public enum PdfOption
     {
       TEXT_ONLY = 0, 
       FORM_ONLY = 1,
-      MIXED = 2
+      MIXED = 2,
+      DEFAULT_OPTIONS = TEXT_ONLY, NONE = TEXT_ONLY, POPT_TEXTONLY = TEXT_ONLY, POPT_FORMONLY = FORM_ONLY, POPT_MIXED = MIXED,
+      ParseText = TEXT_ONLY, ParseFormFields = FORM_ONLY, BothParse = MIXED
     }
 
   }

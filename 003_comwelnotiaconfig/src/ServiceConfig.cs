@@ -645,6 +645,7 @@ namespace com.welnotia.config
 			{
 				SetValue(tblProperties, PROP_PENDINGPATH, m_sPathPending);
 				SetValue(tblProperties, PROP_STATUSPATH, m_sPathStatus);
+				SetValue(tblProperties, PROP_LOGPATH, m_sPathLog);
 				SetValue(tblProperties, PROP_SMTP, m_sSmtpHost);
 				SetValue(tblProperties, PROP_SMTPPORT, m_nSmtpPort);
 				SetValue(tblProperties, PROP_SITENAME, m_siteName);
@@ -689,6 +690,7 @@ namespace com.welnotia.config
 				SetValue(tblProperties, PROP_PRINTER, m_sPrinter);
 			}
 			SetValue(tblProperties, PROP_COMBPCL, m_bCombinePCLs ? "1" : "0");
+			SetValue(tblProperties, PROP_CONVERT, m_bConvertImages);
 
 			SetValue(tblProperties, PROP_ATTACHFIELD, m_sAttachField);
 			SetValue(tblProperties, PROP_REPLYFIELD, m_sReplyToField);
@@ -939,6 +941,7 @@ namespace com.welnotia.config
 			}
 			
 			m_bCombinePCLs = GetProperty(tblProperties, PROP_COMBPCL, true);
+			m_bConvertImages = GetProperty(tblProperties, PROP_CONVERT, false);
 			m_sRecipField = GetProperty(tblProperties, PROP_RECIP, (string)null);
 			if(m_sRecipField != null && m_sRecipField.Length > 0)
 			{

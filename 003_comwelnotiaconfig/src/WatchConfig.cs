@@ -21,7 +21,9 @@ namespace com.welnotia.config
         /// The position of each value indexes WatchErrors, so both lists must keep the same order
         /// and length.
         /// </summary>
-        public enum Valid { Valid, InvalidPath, PathNotExist, InvalidFilter, InvalidWebservice, InvalidFieldFilter, Invalid };
+        public enum Valid { Valid, InvalidPath, PathNotExist, InvalidFilter, InvalidWebservice, InvalidFieldFilter, Invalid,
+            OK = Valid, WATCH_OK = Valid, NO_PATH = InvalidPath, NO_SUCH_PATH = PathNotExist, NO_FILTER = InvalidFilter,
+            ALT_URL_BAD = InvalidWebservice, NO_FILTER_FIELD = InvalidFieldFilter };
         private bool m_bEnabled;
         private string m_sPath;
         private string[] m_arrFilters;
@@ -215,8 +217,6 @@ namespace com.welnotia.config
                             else
                                 retVal = Valid.Valid;
                         }
-                        else
-                            retVal = Valid.Valid;
                     }
                 }
             }

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Web;
 using System.Xml.Xsl;
 using com.welnotia.controls;
-using OnsiteLib.Config;
 
 namespace com.welnotia.ixmefen.OnsiteController {
     public partial class ConfigureServiceDialog : System.Windows.Forms.Form {

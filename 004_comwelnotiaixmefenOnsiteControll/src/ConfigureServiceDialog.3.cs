@@ -4,8 +4,6 @@ using System.ServiceProcess;
 using Lormedex.ServiceUtils;
 
 using com.welnotia.config;
-using LumiSoft.Net.SMTP.Relay;
-using LumiSoft.Net.SMTP.Server;
 using System.IO;
 using LumiSoft.Net;
 using System.Xml.Serialization;

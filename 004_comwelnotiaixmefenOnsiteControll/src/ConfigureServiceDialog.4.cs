@@ -10,10 +10,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
 using System.Web.Services.Protocols;
 
-using welnoTiaCtrls;
-using Constants;
 using Lormedex.ServiceUtils;
-using OnsiteLib;
 using com.welnotia.config;
 
 namespace com.welnotia.ixmefen.OnsiteController

@@ -13,14 +13,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Globalization;
 
-using com.welnotia.mime;
 using com.welnotia.config;
-using com.welnotia.config.ParserProxy;
-using com.welnotia.Utilities;
+using PdfOption = com.welnotia.config.ParserProxy.PdfOption;
 using com.welnotia.ixmefen.IXMEFEN;
 using com.welnotia.ixmefen.IXMEFENMonitor;
-
-using PC = com.welnotia.test.PCLParser;
 
 namespace com.welnotia.ixmefen.OnsiteController
 {
@@ -258,8 +254,8 @@ namespace com.welnotia.ixmefen.OnsiteController
 			}
 			m_onsiteConfig.ServiceConf.SMTPHost=hostOriginal;
 			m_onsiteConfig.ServiceConf.MonitorEmail=monitorOriginal;
-			m_onsiteConfig.ServiceConf.Modified=bModified;
 			m_onsiteConfig.ServiceConf.AdminEmail=adminOriginal;
+			m_onsiteConfig.ServiceConf.Modified=bModified;
 
 			this.Cursor = selectCursor;
 			this.m_btnTestMail.Enabled = true;

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using com.welnotia.config;
 using com.welnotia.controls;
-using com.welnotia.serviceUtils;
 using Microsoft.Win32;
 using System.IO;
 using System.Text;
@@ -164,10 +163,17 @@ namespace com.welnotia.ixmefen.OnsiteController
             m_btnPDUsers.Visible = false;
 
             //see if the service is installed
+			try
+			{
             ServiceController[] services  = ServiceController.GetServices();
             foreach ( ServiceController srv in services )
 				if ( srv.ServiceName.Equals( "SDX Onsite" ) )
 					m_bServiceInstalled = true;
+			}
+			catch ( NotImplementedException )
+			{
+				// A host without the Windows service manager (Mono) counts as "service not installed".
+			}
 
 			string sCfgPath = "OnsiteConfig.xml";
 			if ( m_bServiceInstalled )
@@ -376,7 +382,14 @@ namespace com.welnotia.ixmefen.OnsiteController
 			// 
 			// m_SrvCtrlOnsite
 			// 
-			this.m_SrvCtrlOnsite.ServiceName = "SDX Onsite";
+			try
+			{
+				this.m_SrvCtrlOnsite.ServiceName = "SDX Onsite";
+			}
+			catch ( NotImplementedException )
+			{
+				// No Windows service manager: the constructor then takes the "not installed" path.
+			}
 			// 
 			// m_ToolBar
 			// 
@@ -912,7 +925,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 			this.m_urlSelector.Name = "m_urlSelector";
 			this.m_urlSelector.Size = new System.Drawing.Size(432, 96);
 			this.m_urlSelector.TabIndex = 0;
-			this.m_urlSelector.URLChanged += new com.welnotia.controls.URLChangedEventHandler(this.OnUrlChanged);
+			this.m_urlSelector.URLChanged += new com.welnotia.ixmefen.URLChangedEventHandler(this.OnUrlChanged);
 			// 
 			// m_tabctrlMain
 			// 
@@ -1991,9 +2004,13 @@ namespace com.welnotia.ixmefen.OnsiteController
 				watch.SendEnhanced = m_cbEnhanced.Checked;
 
 				//alt url
-				if ( m_cbAlternateURL.Enabled )
+				if ( m_cbAlternateURL.Checked )
 				{
 					watch.AlternateUrl = m_urlSelector.AbsoluteURL;
+				}
+				else
+				{
+					watch.AlternateUrl = null;
 				}
 				
 				if ( m_cbFilterField.Checked )
@@ -2052,6 +2069,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 					m_txtFieldValue.Modified ||
 					m_txtFilteredFolder.Modified ||
 					m_urlSelector.Modified ||
+					( m_cbAlternateURL.Checked != ( watch.AlternateUrl != null && watch.AlternateUrl.Length > 0 ) ) ||
 					( m_cbFilterField.Checked && watch.FilterType == FieldFilterType.NONE ) ||
 					( ! m_cbFilterField.Checked && watch.FilterType != FieldFilterType.NONE ) ||
 					( m_radioEquals.Checked && FieldFilterType.EQUALS != watch.FilterType ) ||
@@ -2230,6 +2248,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 			if ( sSelFolder != null )
 			{
 				m_txtFilteredFolder.Text = sSelFolder;
+				m_txtFilteredFolder.Modified = true;
 				WatchChanged( sender, e );
 			}
 		}
@@ -2367,6 +2386,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 			m_lstEditSaveToWatchFrom.Values = m_cfg.SMTPConf.SaveToWatchFrom;
 
 			ArrayList watches = m_cfg.ServiceConf.Watches;
+			m_cmbSaveToWatch.Items.Clear();
 			foreach ( WatchConfig watch in watches )
 				m_cmbSaveToWatch.Items.Add( watch.Path );
 			if ( m_cfg.SMTPConf.SaveToWatch != null )

@@ -7,7 +7,6 @@ using System.Collections;
 using System.Runtime.InteropServices;
 using com.welnotia.ixmefen.OnsiteController.Properties;
 using System.Diagnostics;
-using Verifide.ServiceUtils;
 
 namespace com.welnotia.ixmefen.OnsiteController
 {

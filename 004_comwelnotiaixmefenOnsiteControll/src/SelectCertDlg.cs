@@ -3,7 +3,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Security.Cryptography.X509Certificates;
-using Welnotia.Crypto;
 
 namespace com.welnotia.ixmefen.OnsiteController
 {

@@ -792,6 +792,7 @@ namespace PCLParser {
 
             if (sCmd.StartsWith(s)) {
               bIsPageSize = true;
+              strm.Seek(lStartPos + s.Length, SeekOrigin.Begin);
               break;
             }
           }

@@ -121,6 +121,7 @@ namespace PCLParser
 
 
 
+    [Serializable]
     public class InvalidSymbolSetException : Exception
     {
 	    String m_sCode;
@@ -129,6 +130,17 @@ namespace PCLParser
 	    {
             m_sCode = sCode;
 		}
+
+	    protected InvalidSymbolSetException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context)
+	    {
+		    m_sCode = info.GetString("Code");
+	    }
+
+	    public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+	    {
+		    base.GetObjectData(info, context);
+		    info.AddValue("Code", m_sCode);
+	    }
 
         public override string Message
 	    {

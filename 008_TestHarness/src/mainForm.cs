@@ -87,6 +87,8 @@ namespace TestHarness
 			// key must exist with an ImagePath value before the form can be built.
 			Microsoft.Win32.RegistryKey LMKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\SDX Onsite", false);
 			string	sImagePath = (string) LMKey.GetValue("ImagePath");
+			// The service installer records ImagePath in quotes.
+			sImagePath = sImagePath.Trim('"');
 			LMKey.Close(); 
 
 			string	sCfgPath = Path.GetDirectoryName(sImagePath) + "\\OnsiteConfig.xml";

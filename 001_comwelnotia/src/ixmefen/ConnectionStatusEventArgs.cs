@@ -17,7 +17,8 @@ namespace com.welnotia.ixmefen
 				CONNECTED,
 				DOWN,
 				URL_ERROR,
-				USER_ERROR
+				USER_ERROR,
+				UNKNOWN
 				
 		}
 

@@ -16,7 +16,7 @@ namespace com.welnotia.ixmefen
 	using System.Xml.XPath;
 	using System.Threading;
 	using System.Text;
-	using Verifide.ServiceUtils;
+	using Lormedex.ServiceUtils;
 	using System.Collections.Generic;
 	using System.Net.Sockets;
 	using Microsoft.Win32;
@@ -464,13 +464,13 @@ namespace com.welnotia.ixmefen
 				   {
 					   if(m_nUnexpectedErrors > Config.ServiceConf.MaxUnexpectedSendErrors)
 					   {				
-						   Verifide.ServiceUtils.RecoveryOptions ro = Verifide.ServiceUtils.ServiceInstallerEx.GetRecoveryOptions(ServiceName);
+						   Lormedex.ServiceUtils.RecoveryOptions ro = Lormedex.ServiceUtils.ServiceInstallerEx.GetRecoveryOptions(ServiceName);
 						   sbErrorMessage.Append(m_nUnexpectedErrors);
 						   sbErrorMessage.Append(" unexpected send errors have occured\n. Exceeded maximum (");
 						   sbErrorMessage.Append(Config.ServiceConf.MaxUnexpectedSendErrors);
 						   sbErrorMessage.Append(") allowed, Onsite will exit. Service recovery options are expected to restart the service\n");
 						   sbErrorMessage.Append("These recovery options are:\n");
-						   foreach(Verifide.ServiceUtils.FailureAction action in ro.FailureActions)
+						   foreach(Lormedex.ServiceUtils.FailureAction action in ro.FailureActions)
 						   {
 							   sbErrorMessage.Append(action.ToString());
 							   sbErrorMessage.Append('\n');
@@ -650,7 +650,7 @@ namespace com.welnotia.ixmefen
 			{							
 				//need to initialise the threads paths etc..
 				WatchConfig.Valid valid = cfg.ValidateWatch();
-				if(valid != WatchConfig.Valid.OK)
+				if(valid != WatchConfig.Valid.Valid)
 				{
 					string[] args = {cfg.ToString()};
 					ReportError("Starting watch ", WatchConfig.WatchErrors[(int)valid],
@@ -1333,21 +1333,21 @@ namespace com.welnotia.ixmefen
 					}
 					catch(System.UriFormatException exp)
 					{
-						string[] args = {exp.Message,m_wsMonitor.Url};
+						string[] args = {exp.Message,ixmefenService.Url};
 						ReportError("Getting package status", URL_ERROR, exp,
 							ixmefenService.Url, SmtpMessageType.FatalError, args);
 						SetStatus(ConnectionStatusEventArgs.Status.URL_ERROR);
 					}
 					catch (System.Net.WebException exp)
 					{
-						string[] args = {exp.Message,m_wsMonitor.Url};
+						string[] args = {exp.Message,ixmefenService.Url};
 						ReportError("Getting package status", CONNECT_FAILED, exp, ixmefenService.Url,
 							SmtpMessageType.GeneralError,args);
 						SetStatus(ConnectionStatusEventArgs.Status.DOWN);
 					}
 					catch(System.Web.Services.Protocols.SoapException exp)
 					{
-						string[] args = {exp.Message,m_wsMonitor.Url};
+						string[] args = {exp.Message,ixmefenService.Url};
 						ReportError("Getting package status", CONNECT_FAILED, exp, ixmefenService.Url,
 							SmtpMessageType.GeneralError,args);
 						SetStatus(ConnectionStatusEventArgs.Status.DOWN);
@@ -1597,7 +1597,7 @@ namespace com.welnotia.ixmefen
 					catch(Exception exp)
 					{
 						ReportError("Stopping watchers", UNEXPECTED_ERROR, exp, null, SmtpMessageType.GeneralError,
-							m_wsMonitor.Url);
+							m_config.ServiceConf.MonitorWebservice);
 					}
 				}
 				m_listWatchers.Clear();

@@ -34,6 +34,27 @@ namespace com.welnotia.ixmefen
 		}
 
 		/// <summary>
+		/// Mono's Installer.Install runs none of the installers added below (and its EventLogInstaller
+		/// is not implemented), so the service entry and the event log source are recorded here. Both
+		/// steps may run again where the framework has already run them.
+		/// </summary>
+		public override void Install(System.Collections.IDictionary stateSaver)
+		{
+			base.Install(stateSaver);
+			m_InstallerMain.Install(stateSaver);
+			if(!EventLog.SourceExists(m_InstallerLog.Source))
+			{
+				EventLog.CreateEventSource(m_InstallerLog.Source, m_InstallerLog.Log);
+			}
+		}
+
+		public override void Uninstall(System.Collections.IDictionary savedState)
+		{
+			base.Uninstall(savedState);
+			m_InstallerMain.Uninstall(savedState);
+		}
+
+		/// <summary>
 		/// Clean up any resources being used.
 		/// </summary>
 		protected override void Dispose( bool disposing )

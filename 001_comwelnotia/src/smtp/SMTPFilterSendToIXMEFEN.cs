@@ -5,7 +5,6 @@ using System.Net;
 using System.Web.Services.Protocols;
 using com.welnotia.ixmefen;
 using com.welnotia.config;
-using LumiSoft.Net.IMAP;
 using LumiSoft.Net.Mime;
 using LumiSoft.Net.SMTP;
 
@@ -98,7 +97,7 @@ namespace com.welnotia.smtp
 							folder = Directory.CreateDirectory(pkgfolder).FullName;
 						}
 
-						IXMEFEN.Attachment[] atts = new IXMEFEN.Attachment[attachments.Length];
+						com.welnotia.ixmefen.IXMEFEN.Attachment[] atts = new com.welnotia.ixmefen.IXMEFEN.Attachment[attachments.Length];
 						int i = 0;
 
 						foreach (MimeEntry att in attachments)
@@ -112,7 +111,7 @@ namespace com.welnotia.smtp
 							
 							MemoryStream stream = new MemoryStream(att.Data);
 
-							IXMEFEN.Attachment a = new IXMEFEN.Attachment();
+							com.welnotia.ixmefen.IXMEFEN.Attachment a = new com.welnotia.ixmefen.IXMEFEN.Attachment();
 
 							// Each attachment is compressed to disk, read back into memory and
 							// deleted, so the folder is empty by the time Directory.Delete runs.

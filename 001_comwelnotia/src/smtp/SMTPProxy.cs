@@ -100,7 +100,11 @@ namespace com.welnotia.smtp
 
 		public void Start(IXMEFENOnsiteService service)
 		{
+			if (m_Service != service)
+			{
+			}
 			m_Service = service;
+			m_bClosing = false;
 			
 			if ( m_webService == null)
 			{

@@ -88,6 +88,7 @@ namespace com.welnotia.controls
 			// m_txtByte1
 			// 
 			this.m_txtByte1.Location = new System.Drawing.Point(32, 0);
+			this.m_txtByte1.Maximum = 255;
 			this.m_txtByte1.MaxLength = 3;
 			this.m_txtByte1.Name = "m_txtByte1";
 			this.m_txtByte1.Size = new System.Drawing.Size(24, 20);
@@ -100,23 +101,27 @@ namespace com.welnotia.controls
 			// m_txtByte2
 			// 
 			this.m_txtByte2.Location = new System.Drawing.Point(64, 0);
+			this.m_txtByte2.Maximum = 255;
 			this.m_txtByte2.MaxLength = 3;
 			this.m_txtByte2.Name = "m_txtByte2";
 			this.m_txtByte2.Size = new System.Drawing.Size(24, 20);
 			this.m_txtByte2.TabIndex = 2;
 			this.m_txtByte2.Text = "";
 			this.m_txtByte2.Value = -2147483648;
+			this.m_txtByte2.Validating += new System.ComponentModel.CancelEventHandler(this.OnValidateByte);
 			this.m_txtByte2.TextChanged += new System.EventHandler(this.OnTextChanged);
 			// 
 			// m_txtByte3
 			// 
 			this.m_txtByte3.Location = new System.Drawing.Point(96, 0);
+			this.m_txtByte3.Maximum = 255;
 			this.m_txtByte3.MaxLength = 3;
 			this.m_txtByte3.Name = "m_txtByte3";
 			this.m_txtByte3.Size = new System.Drawing.Size(24, 20);
 			this.m_txtByte3.TabIndex = 3;
 			this.m_txtByte3.Text = "";
 			this.m_txtByte3.Value = -2147483648;
+			this.m_txtByte3.Validating += new System.ComponentModel.CancelEventHandler(this.OnValidateByte);
 			this.m_txtByte3.TextChanged += new System.EventHandler(this.OnTextChanged);
 			// 
 			// IPAddressEdit

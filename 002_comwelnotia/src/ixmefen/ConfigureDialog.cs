@@ -58,6 +58,13 @@ namespace com.welnotia.ixmefen
 			//
 			InitializeComponent();
 
+			// The Add/Remove button images are blank placeholders: the resources carry no ImageStream.
+			if( imageList1.Images.Count == 0 )
+			{
+				imageList1.Images.Add( new Bitmap( 16, 16 ) );
+				imageList1.Images.Add( new Bitmap( 16, 16 ) );
+			}
+
 			// These stay disabled until text or a list selection makes them usable.
 			m_btnRemoveOffice.Enabled = false;
 			m_btnRemovePcl.Enabled = false;
@@ -518,7 +525,8 @@ namespace com.welnotia.ixmefen
 					if( sRes.Equals("YES" ) )
 					{
 						m_cfg.ServiceConf.IXMEFENUser = m_txtUser.Text;
-						m_cfg.ServiceConf.IXMEFENPassword = m_txtPassword.Text;
+						// The box holds the stored hash unless it was edited, and the setter hashes again.
+						if( m_txtPassword.Modified ) m_cfg.ServiceConf.IXMEFENPassword = m_txtPassword.Text;
 						bOK = true;
 					}
 					else

@@ -34,6 +34,7 @@ namespace com.welnotia.ixmefen
 		private System.Windows.Forms.Label lblURL;
 		private bool bModified;
 		private bool bMonitor;
+		private int m_nPort = -1;
 		private System.Windows.Forms.Label label2;
 		private System.ComponentModel.Container components = null;
 
@@ -79,6 +80,7 @@ namespace com.welnotia.ixmefen
 				builder.Scheme = "https";
 
 			builder.Host = cmbHost.Text;
+			builder.Port = m_nPort;
 
 			StringBuilder buffer = new StringBuilder();
 
@@ -162,6 +164,8 @@ namespace com.welnotia.ixmefen
 					{
 						// Simply use the .Uri to find out the scheme in a .NET1.1 Compliant way
 						Uri uri = new Uri(value);
+						// Keep a non-default port, e.g. a service on a test port.
+						m_nPort = uri.IsDefaultPort ? -1 : uri.Port;
 
 							// We invariably require the host name.
 						cmbHost.Text = uri.Host;
