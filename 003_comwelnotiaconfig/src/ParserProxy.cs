@@ -467,11 +467,11 @@ namespace com.welnotia.config
             }
             else if ( fld1Pos[1] < fld2Pos[1] ) // ascending
             {
-              ret = 1;
+              ret = -1;
             }
             else
             {
-              ret = -1;
+              ret = 1;
             }
           }
           else if ( fld1Pos[2] < fld2Pos[2] ) // descending

@@ -102,6 +102,7 @@ namespace com.welnotia.smtp
 		{
 			if (m_Service != service)
 			{
+				service.ConnectionStatus += new IXMEFENOnsiteService.ConnectionStatusEventHandler(OnIXMEFENConnectionEvent);
 			}
 			m_Service = service;
 			m_bClosing = false;

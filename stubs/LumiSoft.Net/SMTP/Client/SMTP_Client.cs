@@ -4,6 +4,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using MailKit.Net.Smtp;
@@ -48,7 +50,7 @@ namespace LumiSoft.Net.SMTP.Client
 		}
 
 		/// <summary>
-		/// DNS servers for direct delivery (the system resolver is used).
+		/// DNS servers asked for the recipient domains' MX records when no smart host is used.
 		/// </summary>
 		public string[] DnsServers
 		{
@@ -107,7 +109,7 @@ namespace LumiSoft.Net.SMTP.Client
 				Hashtable hosts = new Hashtable();
 				foreach( string sTo in to )
 				{
-					string sHost = m_bUseSmartHost ? m_sSmartHost : sTo.Substring(sTo.LastIndexOf('@') + 1);
+					string sHost = m_bUseSmartHost ? m_sSmartHost : GetMailHost(sTo.Substring(sTo.LastIndexOf('@') + 1));
 					if( hosts[sHost] == null )
 						hosts[sHost] = new List<MailboxAddress>();
 					((List<MailboxAddress>)hosts[sHost]).Add(new MailboxAddress("", sTo));
@@ -170,14 +172,99 @@ namespace LumiSoft.Net.SMTP.Client
 				{
 					client.Send(msg, sender, recipients);
 				}
-				catch( SmtpCommandException ex )
+				catch( Exception )
 				{
-					// every recipient of this host refused
-					if( ex.ErrorCode != SmtpErrorCode.RecipientNotAccepted )
-						throw;
+					// no error of its own when every recipient of this host was refused
+					foreach( MailboxAddress recipient in recipients )
+					{
+						if( !deffective.Contains(recipient.Address) )
+							throw;
+					}
 				}
 				client.Disconnect(true);
 			}
+		}
+
+		/// <summary>
+		/// The MX host of lowest preference that the DNS servers name, else the domain itself.
+		/// </summary>
+		private string GetMailHost(string sDomain)
+		{
+			if( m_dnsServers == null )
+				return sDomain;
+			byte[] query = new byte[12 + sDomain.Length + 2 + 4];
+			query[0] = (byte)Environment.TickCount;
+			query[2] = 1;	// recursion desired
+			query[5] = 1;	// one question
+			int nPos = 12;
+			foreach( string sLabel in sDomain.Split('.') )
+			{
+				query[nPos++] = (byte)sLabel.Length;
+				System.Text.Encoding.ASCII.GetBytes(sLabel, 0, sLabel.Length, query, nPos);
+				nPos += sLabel.Length;
+			}
+			query[nPos + 2] = 15;	// MX
+			query[nPos + 4] = 1;	// IN
+			foreach( string sServer in m_dnsServers )
+			{
+				try
+				{
+					using( UdpClient udp = new UdpClient(sServer, 53) )
+					{
+						udp.Client.ReceiveTimeout = 5000;
+						udp.Send(query, query.Length);
+						IPEndPoint endPoint = null;
+						byte[] reply = udp.Receive(ref endPoint);
+						string sHost = sDomain;
+						int nBest = int.MaxValue;
+						nPos = query.Length;
+						for( int nAnswer = (reply[6] << 8) | reply[7]; nAnswer > 0; nAnswer-- )
+						{
+							ReadName(reply, ref nPos);
+							int nType = (reply[nPos] << 8) | reply[nPos + 1];
+							int nLength = (reply[nPos + 8] << 8) | reply[nPos + 9];
+							nPos += 10;
+							int nPref = (reply[nPos] << 8) | reply[nPos + 1];
+							if( nType == 15 && nPref < nBest )
+							{
+								int nName = nPos + 2;
+								sHost = ReadName(reply, ref nName);
+								nBest = nPref;
+							}
+							nPos += nLength;
+						}
+						return sHost;
+					}
+				}
+				catch( Exception )
+				{
+				}
+			}
+			return sDomain;
+		}
+
+		/// <summary>
+		/// A domain name of a DNS message (labels and compression pointers); nPos moves past it.
+		/// </summary>
+		private static string ReadName(byte[] msg, ref int nPos)
+		{
+			string sName = "";
+			int nNext = -1;
+			int nAt = nPos;
+			while( msg[nAt] != 0 )
+			{
+				if( (msg[nAt] & 0xC0) == 0xC0 )
+				{
+					if( nNext < 0 )
+						nNext = nAt + 2;
+					nAt = ((msg[nAt] & 0x3F) << 8) | msg[nAt + 1];
+					continue;
+				}
+				sName += (sName.Length > 0 ? "." : "") + System.Text.Encoding.ASCII.GetString(msg, nAt + 1, msg[nAt]);
+				nAt += msg[nAt] + 1;
+			}
+			nPos = nNext >= 0 ? nNext : nAt + 1;
+			return sName;
 		}
 
 		private void OnError(SMTP_Error err, object userData)
