@@ -86,6 +86,14 @@ namespace com.welnotia.config
     }
 
     /// <summary>
+    /// A watcher keeps its parser for the service's lifetime: no lease, so an idle parser is not disconnected.
+    /// </summary>
+    public override object InitializeLifetimeService()
+    {
+      return null;
+    }
+
+    /// <summary>
     /// Binds PCL Parser DLL
     /// </summary>
     public void BindParser()

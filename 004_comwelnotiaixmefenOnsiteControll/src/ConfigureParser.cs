@@ -158,11 +158,11 @@ namespace PCLParser
 			// 
 			// m_btnOK
 			// 
+			this.m_btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.m_btnOK.Location = new System.Drawing.Point(148, 280);
 			this.m_btnOK.Name = "m_btnOK";
 			this.m_btnOK.TabIndex = 2;
 			this.m_btnOK.Text = "OK";
-			this.m_btnOK.Click += new System.EventHandler(this.OnOK);
 			// 
 			// m_btnCancel
 			// 
@@ -221,18 +221,6 @@ namespace PCLParser
 			if (m_listSymSets.SelectedIndex >= 0)
 			{
 				m_listSymSets.Items.RemoveAt(m_listSymSets.SelectedIndex);
-			}
-		}
-
-		private void OnOK(object sender, System.EventArgs e)
-		{
-			if (m_listSymSets.Items.Count == 0)
-			{
-				MessageBox.Show(this, "Please add at least one symbol set", Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
-			}
-			else
-			{
-				DialogResult = DialogResult.OK;
 			}
 		}
 		#endregion

@@ -113,15 +113,11 @@ namespace com.welnotia.ixmefen.OnsiteController
 			set
 			{
 				m_listFields.Items.Clear();
-				if (value != null)
+				foreach (DictionaryEntry entry in value)
 				{
-					foreach (DictionaryEntry entry in value)
-					{
-						ListViewItem item = new ListViewItem((string)entry.Key);
-						ArrayList values = entry.Value as ArrayList;
-						item.SubItems.Add(values != null ? String.Join("; ", (string[])values.ToArray(typeof(string))) : Convert.ToString(entry.Value));
-						m_listFields.Items.Add(item);
-					}
+					ListViewItem item = new ListViewItem((string)entry.Key);
+					item.SubItems.Add(String.Join("; ", (string[])((ArrayList)entry.Value).ToArray(typeof(string))));
+					m_listFields.Items.Add(item);
 				}
 			}
 		}

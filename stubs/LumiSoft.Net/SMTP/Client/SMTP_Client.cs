@@ -149,7 +149,7 @@ namespace LumiSoft.Net.SMTP.Client
 		/// </summary>
 		public void BeginSend(string[] to, string from, byte[] message, object userData)
 		{
-			ThreadPool.QueueUserWorkItem(delegate(object state) { Send(to, from, message, userData); });
+			new Thread(delegate() { Send(to, from, message, userData); }).Start();
 		}
 
 		private void SendToHost(string sHost, int nPort, MimeMessage msg, MailboxAddress sender, List<MailboxAddress> recipients, ArrayList deffective)

@@ -98,7 +98,7 @@ namespace com.welnotia.controls
 			this.m_btnAdd.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
 			this.m_btnAdd.Location = new System.Drawing.Point(124, 0);
 			this.m_btnAdd.Name = "m_btnAdd";
-			this.m_btnAdd.Size = new System.Drawing.Size(60, 20);
+			this.m_btnAdd.Size = new System.Drawing.Size(60, 23);
 			this.m_btnAdd.TabIndex = 1;
 			this.m_btnAdd.Text = "Add";
 			this.m_btnAdd.Click += new System.EventHandler(this.OnAdd);
@@ -109,18 +109,18 @@ namespace com.welnotia.controls
 				| System.Windows.Forms.AnchorStyles.Left) 
 				| System.Windows.Forms.AnchorStyles.Right)));
 			this.m_listValues.IntegralHeight = false;
-			this.m_listValues.Location = new System.Drawing.Point(0, 24);
+			this.m_listValues.Location = new System.Drawing.Point(0, 26);
 			this.m_listValues.Name = "m_listValues";
-			this.m_listValues.Size = new System.Drawing.Size(120, 72);
+			this.m_listValues.Size = new System.Drawing.Size(120, 70);
 			this.m_listValues.TabIndex = 2;
 			this.m_listValues.SelectedIndexChanged += new System.EventHandler(this.OnSelectionChanged);
 			// 
 			// m_btnRemove
 			// 
 			this.m_btnRemove.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-			this.m_btnRemove.Location = new System.Drawing.Point(124, 24);
+			this.m_btnRemove.Location = new System.Drawing.Point(124, 26);
 			this.m_btnRemove.Name = "m_btnRemove";
-			this.m_btnRemove.Size = new System.Drawing.Size(60, 20);
+			this.m_btnRemove.Size = new System.Drawing.Size(60, 23);
 			this.m_btnRemove.TabIndex = 3;
 			this.m_btnRemove.Text = "Remove";
 			this.m_btnRemove.Click += new System.EventHandler(this.OnRemove);
