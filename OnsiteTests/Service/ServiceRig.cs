@@ -118,7 +118,10 @@ namespace OnsiteTests.Service
 		{
 			m_process = Process.Start(MonoInfo("mono-service.exe", "-l:" + Path.Combine(Dir, "onsite.lock") + " -d:" + ServiceDir + " ixmefen-onsite.exe"));
 			// started when the watchers are up; a failed start ends the process
-			return WaitFor(delegate { return EventLogText().IndexOf("Watch " + WatchDir) >= 0 || !Running; }, 30) && Running;
+			bool bStarted = WaitFor(delegate { return EventLogText().IndexOf("Watch " + WatchDir) >= 0 || !Running; }, 30);
+			// mono-service takes signals only once OnStart has returned
+			System.Threading.Thread.Sleep(3000);
+			return bStarted && Running;
 		}
 
 		public bool Running
