@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using com.welnotia.config;
 using Xunit;
@@ -13,89 +11,33 @@ namespace OnsiteTests.Config
 	public class MailTests : IDisposable
 	{
 		private string m_sDir;
-		private TcpListener m_listener;
-		private ArrayList m_mails = new ArrayList();
+		private SmtpSink m_sink = new SmtpSink();
 
 		public MailTests()
 		{
 			m_sDir = Path.Combine(Path.GetTempPath(), "mailtest" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(m_sDir);
-			m_listener = new TcpListener(IPAddress.Loopback, 0);
-			m_listener.Start();
-			new Thread(Serve) { IsBackground = true }.Start();
 		}
 
 		public void Dispose()
 		{
-			m_listener.Stop();
+			m_sink.Dispose();
 			Directory.Delete(m_sDir, true);
-		}
-
-		/// <summary>
-		/// A minimal SMTP server: keeps "RCPT list" + "\n" + message text of each mail.
-		/// </summary>
-		private void Serve()
-		{
-			try
-			{
-				while (true)
-				{
-					using (TcpClient client = m_listener.AcceptTcpClient())
-					using (StreamReader reader = new StreamReader(client.GetStream()))
-					using (StreamWriter writer = new StreamWriter(client.GetStream()))
-					{
-						writer.AutoFlush = true;
-						writer.Write("220 sink\r\n");
-						string sRcpt = "", sLine;
-						while ((sLine = reader.ReadLine()) != null)
-						{
-							string sCmd = sLine.ToUpperInvariant();
-							if (sCmd.StartsWith("RCPT TO:"))
-								sRcpt += sLine.Substring(8).Trim() + ";";
-							if (sCmd == "DATA")
-							{
-								writer.Write("354 go\r\n");
-								string sData = "";
-								while ((sLine = reader.ReadLine()) != ".")
-									sData += sLine + "\n";
-								lock (m_mails)
-								{
-									m_mails.Add(sRcpt + "\n" + sData);
-									Monitor.PulseAll(m_mails);
-								}
-								sRcpt = "";
-							}
-							else if (sCmd == "QUIT")
-							{
-								writer.Write("221 bye\r\n");
-								break;
-							}
-							writer.Write(sCmd.StartsWith("EHLO") ? "250-sink\r\n250 8BITMIME\r\n" : "250 ok\r\n");
-						}
-					}
-				}
-			}
-			catch (Exception)
-			{
-			}
 		}
 
 		private string WaitForMail()
 		{
-			lock (m_mails)
-			{
-				if (m_mails.Count == 0)
-					Monitor.Wait(m_mails, 20000);
-				Assert.NotEmpty(m_mails);
-				return (string)m_mails[0];
-			}
+			for (int i = 0; i < 80 && m_sink.Mails.Count == 0; i++)
+				Thread.Sleep(250);
+			Assert.NotEmpty(m_sink.Mails);
+			return (string)m_sink.Mails[0];
 		}
 
 		private OnsiteConfig NewMailConfig()
 		{
 			OnsiteConfig cfg = ConfigTests.NewConfig(m_sDir);
 			cfg.ServiceConf.SMTPHost = "127.0.0.1";
-			cfg.ServiceConf.SMTPPort = ((IPEndPoint)m_listener.LocalEndpoint).Port;
+			cfg.ServiceConf.SMTPPort = m_sink.Port;
 			cfg.ServiceConf.AdminEmail = "admin@site.test";
 			return cfg;
 		}
@@ -130,7 +72,7 @@ namespace OnsiteTests.Config
 		public void FailedTestMailThrows()
 		{
 			OnsiteConfig cfg = NewMailConfig();
-			m_listener.Stop();
+			m_sink.Dispose();
 			Assert.ThrowsAny<Exception>(() => cfg.SendSMTPMail("Test mail", null, null, SmtpMessageType.Test, "x"));
 		}
 	}

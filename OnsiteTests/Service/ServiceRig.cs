@@ -22,10 +22,9 @@ namespace OnsiteTests.Service
 		public string WatchDir;
 		public string PackageDir;
 		public int WebPort;
-		public ArrayList Mails = ArrayList.Synchronized(new ArrayList());
 		public Hashtable Settings = new Hashtable();
 		private IxmefenServer.Server m_server;
-		private TcpListener m_sink;
+		private SmtpSink m_sink = new SmtpSink();
 		private Process m_process;
 
 		public ServiceRig()
@@ -38,9 +37,6 @@ namespace OnsiteTests.Service
 			Directory.CreateDirectory(WatchDir);
 			File.WriteAllText(Path.Combine(Dir, "users.txt"), "onsite@example.com secret\nalice@example.com\n");
 			WebPort = FreePort();
-			m_sink = new TcpListener(IPAddress.Loopback, 0);
-			m_sink.Start();
-			new Thread(new ThreadStart(Sink)) { IsBackground = true }.Start();
 			// the service's output beside the tests (not their shadow copy): the exe copied (installutil records
 			// its path), the rest linked
 			string sBin = Path.GetDirectoryName(new Uri(typeof(IXMEFENOnsiteService).Assembly.CodeBase).LocalPath);
@@ -57,7 +53,7 @@ namespace OnsiteTests.Service
 			Settings["SenderID"] = "onsite@example.com";
 			Settings["Sender"] = "Xr4ilOzQ4PCOq3aQ0qbuaQ==";	// Base64(MD5("secret"))
 			Settings["SMTPHost"] = "127.0.0.1";
-			Settings["SMTPHostPort"] = ((IPEndPoint)m_sink.LocalEndpoint).Port.ToString();
+			Settings["SMTPHostPort"] = m_sink.Port.ToString();
 			Settings["AdminMail"] = "admin@example.com";
 			Settings["ErrorMail"] = "monitor@example.com";
 			Settings["DiscoveryMethod"] = "triggerfile";
@@ -190,9 +186,9 @@ namespace OnsiteTests.Service
 
 		public string Mail(string sSubjectPart)
 		{
-			lock(Mails.SyncRoot)
+			lock(m_sink.Mails.SyncRoot)
 			{
-				foreach(string sMail in Mails)
+				foreach(string sMail in m_sink.Mails)
 				{
 					if(sMail.IndexOf(sSubjectPart) >= 0)
 						return sMail;
@@ -243,67 +239,12 @@ namespace OnsiteTests.Service
 			}
 		}
 
-		/// <summary>A minimal SMTP server keeping every message received.</summary>
-		private void Sink()
-		{
-			while(true)
-			{
-				TcpClient client;
-				try
-				{
-					client = m_sink.AcceptTcpClient();
-				}
-				catch(Exception)
-				{
-					return;
-				}
-				new Thread(delegate()
-				{
-					using(client)
-					{
-						NetworkStream stream = client.GetStream();
-						StreamReader reader = new StreamReader(stream, Encoding.ASCII);
-						StreamWriter writer = new StreamWriter(stream, Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" };
-						writer.WriteLine("220 sink");
-						StringBuilder sbData = null;
-						string sLine;
-						while((sLine = reader.ReadLine()) != null)
-						{
-							if(sbData != null)
-							{
-								if(sLine == ".")
-								{
-									Mails.Add(sbData.ToString());
-									sbData = null;
-									writer.WriteLine("250 ok");
-								}
-								else
-									sbData.Append(sLine).Append('\n');
-							}
-							else if(sLine.ToUpper().StartsWith("DATA"))
-							{
-								sbData = new StringBuilder();
-								writer.WriteLine("354 go on");
-							}
-							else if(sLine.ToUpper().StartsWith("QUIT"))
-							{
-								writer.WriteLine("221 bye");
-								break;
-							}
-							else
-								writer.WriteLine("250 ok");
-						}
-					}
-				}) { IsBackground = true }.Start();
-			}
-		}
-
 		public void Dispose()
 		{
 			Stop();
 			if(m_server != null)
 				m_server.Stop();
-			m_sink.Stop();
+			m_sink.Dispose();
 			try
 			{
 				Directory.Delete(Dir, true);
