@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using Microsoft.Win32;
@@ -40,18 +39,18 @@ namespace OnsiteTests.Smtp
 			string sUsers = Path.Combine(Dir, "users.txt");
 			File.WriteAllText(sUsers, SENDER + " secret\nalice@example.com\n");
 			PackageDir = Path.Combine(Dir, "packages");
-			m_nWsPort = FreePort();
+			m_nWsPort = OnsiteTests.Service.ServiceRig.FreePort();
 			m_StandIn = new IxmefenServer.Server(m_nWsPort, sUsers, PackageDir);
 			m_StandIn.Start();
 
-			SinkPort = FreePort();
+			SinkPort = OnsiteTests.Service.ServiceRig.FreePort();
 			m_Sink = new SMTP_Server(new System.ComponentModel.Container());
 			m_Sink.Port = SinkPort;
 			m_Sink.TempPath = Dir;
 			m_Sink.StoreMessage += new NewMailEventHandler(OnSinkMail);
 			m_Sink.Enabled = true;
 
-			ProxyPort = FreePort();
+			ProxyPort = OnsiteTests.Service.ServiceRig.FreePort();
 			Config = new OnsiteConfig(Path.Combine(Dir, "OnsiteConfig.xml"), REG_KEY);
 			string sUrl = "http://127.0.0.1:" + m_nWsPort + "/ixmefen-demo-ws/services/";
 			Config.ServiceConf.IXMEFENUser = SENDER;
@@ -170,15 +169,6 @@ namespace OnsiteTests.Smtp
 		private void OnSinkMail(object sender, NewMail_EventArgs e)
 		{
 			SinkMails.Add(MimeMessage.Load(e.TempFile.FullName));
-		}
-
-		private static int FreePort()
-		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int nPort = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			return nPort;
 		}
 
 		public void Dispose()

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using Microsoft.Win32;
 using com.welnotia.config;
 using com.welnotia.ixmefen;
@@ -28,10 +27,7 @@ namespace OnsiteTests.Soap
 			string sUsers = Path.Combine(m_sDir, "users.txt");
 			File.WriteAllText(sUsers, "onsite@example.com secret\nalice@example.com\npaperout:1001\n");
 			PackageDir = Path.Combine(m_sDir, "packages");
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int nPort = ((IPEndPoint) probe.LocalEndpoint).Port;
-			probe.Stop();
+			int nPort = OnsiteTests.Service.ServiceRig.FreePort();
 			m_server = new IxmefenServer.Server(nPort, sUsers, PackageDir);
 			m_server.Start();
 			Root = "http://127.0.0.1:" + nPort + "/ixmefen-demo-ws";
