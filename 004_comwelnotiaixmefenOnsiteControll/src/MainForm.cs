@@ -146,6 +146,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 		private string m_sPDConfig;
 		private CaseInsensitiveHashtable m_hashFields = new CaseInsensitiveHashtable();
 		private bool m_bServiceInstalled;
+		private bool m_bNoServiceManager;
 		private ToolBarButton m_btnPDUsers;
 		#endregion
 		public MainForm()
@@ -172,13 +173,28 @@ namespace com.welnotia.ixmefen.OnsiteController
 			}
 			catch ( NotImplementedException )
 			{
-				// A host without the Windows service manager (Mono) counts as "service not installed".
+				// A host without the Windows service manager (Mono): the service counts as installed
+				// when its registry entry exists, and no service control call is made.
+				m_bNoServiceManager = true;
+				RegistryKey srvKey = Registry.LocalMachine.OpenSubKey(
+					@"SYSTEM\CurrentControlSet\Services\SDX Onsite", false );
+				m_bServiceInstalled = srvKey != null;
+				if ( srvKey != null )
+					srvKey.Close();
 			}
 
 			string sCfgPath = "OnsiteConfig.xml";
 			if ( m_bServiceInstalled )
 			{
-				DisplayBasedOnStatus( m_SrvCtrlOnsite.Status );
+				if ( m_bNoServiceManager )
+				{
+					m_tbStart.Enabled = false;
+					m_tbStop.Enabled = false;
+					m_tbPause.Enabled = false;
+					m_tbRestart.Enabled = false;
+				}
+				else
+					DisplayBasedOnStatus( m_SrvCtrlOnsite.Status );
 
 				RegistryKey srvKey = Registry.LocalMachine.OpenSubKey(
 					@"SYSTEM\CurrentControlSet\Services\SDX Onsite", false );
@@ -1484,7 +1500,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 
 		private void SetServiceStatus( ServiceControllerStatus status )
 		{
-			if ( !m_bServiceInstalled )
+			if ( !m_bServiceInstalled || m_bNoServiceManager )
 				return;
 
 			string sAction = "";
@@ -1618,7 +1634,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 		{
 			ConfigureServiceDialog dlg = new ConfigureServiceDialog();
 			dlg.Icon = this.Icon;
-			if ( m_bServiceInstalled )
+			if ( m_bServiceInstalled && !m_bNoServiceManager )
 				dlg.ServiceRunning = m_SrvCtrlOnsite.Status.Equals(ServiceControllerStatus.Running );
 			else
 				dlg.ServiceRunning = false;
@@ -1729,7 +1745,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 				{
 					if ( m_cfg.SaveConfig() )
 					{
-						if ( m_bServiceInstalled && 
+						if ( m_bServiceInstalled && !m_bNoServiceManager &&
 							m_SrvCtrlOnsite.Status.Equals(ServiceControllerStatus.Running ) )
 						{
 							if ( DialogResult.Yes == MessageBox.Show( this,

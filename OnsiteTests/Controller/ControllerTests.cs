@@ -26,6 +26,7 @@ namespace OnsiteTests.Controller
 		private const BindingFlags ANY = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 		private const string REG_KEY = "SOFTWARE\\SecureDocumentExchange\\onsite";
 		private const string PD_KEY = "SYSTEM\\CurrentControlSet\\Services\\Print Distributor 3";
+		private const string SERVICE_KEY = "SYSTEM\\CurrentControlSet\\Services\\SDX Onsite";
 
 		private string m_sDir;
 		private string m_sCfg;
@@ -35,6 +36,7 @@ namespace OnsiteTests.Controller
 		private ArrayList m_dialogs = new ArrayList();
 		private ArrayList m_dialogForms = new ArrayList();
 		private string m_sFolder;
+		private object m_oldImagePath;
 
 		public ControllerTests()
 		{
@@ -66,6 +68,11 @@ namespace OnsiteTests.Controller
 			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(REG_KEY))
 				key.DeleteValue("ConfigFile", false);
 			Registry.LocalMachine.DeleteSubKeyTree(PD_KEY, false);
+			// an installed service's entry is put back
+			if (m_oldImagePath == null)
+				Registry.LocalMachine.DeleteSubKeyTree(SERVICE_KEY, false);
+			else using (RegistryKey key = Registry.LocalMachine.CreateSubKey(SERVICE_KEY))
+				key.SetValue("ImagePath", m_oldImagePath);
 			Directory.Delete(m_sDir, true);
 		}
 
@@ -153,9 +160,13 @@ namespace OnsiteTests.Controller
 			Call(box, "OnLeave", EventArgs.Empty);
 		}
 
+		/// <summary>Clicks a toolbar button as a user does: only an enabled button of an enabled toolbar reaches ButtonClick.</summary>
 		private void ToolBar(string sButton)
 		{
-			Call(m_form, "m_ToolBar_ButtonClick", Get<ToolBar>("m_ToolBar"), new ToolBarButtonClickEventArgs(Get<ToolBarButton>(sButton)));
+			ToolBar bar = Get<ToolBar>("m_ToolBar");
+			ToolBarButton button = Get<ToolBarButton>(sButton);
+			Assert.True(bar.Enabled && button.Enabled && button.Visible, sButton);
+			Call(bar, "OnButtonClick", new ToolBarButtonClickEventArgs(button));
 		}
 
 		/// <summary>Adds an entry to one of the SMTP tab's list editors with its own entry box and Add button.</summary>
@@ -386,9 +397,18 @@ namespace OnsiteTests.Controller
 		}
 
 		[Fact]
-		public void AboutAndPrintDistributorDialogsOpen()
+		public void InstalledServiceWithoutServiceManagerKeepsTheToolbarsOwnDialogs()
 		{
 			SavedConfig(".pcl");
+			// No service manager here: the registry entry that installutil records marks the service as
+			// installed, and its ImagePath leads to the config once the registry names no config file.
+			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(REG_KEY))
+				key.DeleteValue("ConfigFile", false);
+			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(SERVICE_KEY))
+			{
+				m_oldImagePath = key.GetValue("ImagePath");
+				key.SetValue("ImagePath", "\"" + Path.Combine(m_sDir, "ixmefen-onsite.exe") + "\"");
+			}
 			// Print Distributor 3 is registered: its executable and config.xml with one virtual printer.
 			string sPD = NewFolder("pd3");
 			File.WriteAllText(Path.Combine(sPD, "console.exe"), "");
@@ -398,14 +418,16 @@ namespace OnsiteTests.Controller
 			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(PD_KEY))
 				key.SetValue("ImagePath", "\"" + Path.Combine(sPD, "console.exe") + "\"");
 			Start();
-			Assert.True(Get<ToolBarButton>("m_btnPrintDist").Visible);
-			Assert.True(Get<ToolBarButton>("m_btnPDUsers").Visible);
+			Assert.Equal(1, Get<ListBox>("m_listWatches").Items.Count);
+			foreach (string sButton in new string[] { "m_tbStart", "m_tbStop", "m_tbPause", "m_tbRestart" })
+				Assert.False(Get<ToolBarButton>(sButton).Enabled, sButton);
 
+			ToolBar("m_btnConfig");
 			ToolBar("m_btnPrintDist");
 			ToolBar("m_btnAbout");
 			ToolBar("m_btnPDUsers");
-			Assert.Equal(new string[] { "PrintDistributorDialog", "AboutDialog", "AddPrintToWatchUser" }, m_dialogs.ToArray(typeof(string)));
-			ListBox printers = (ListBox)typeof(PrintDistributorDialog).GetField("m_listPrinters", ANY).GetValue(m_dialogForms[0]);
+			Assert.Equal(new string[] { "ConfigureServiceDialog", "PrintDistributorDialog", "AboutDialog", "AddPrintToWatchUser" }, m_dialogs.ToArray(typeof(string)));
+			ListBox printers = (ListBox)typeof(PrintDistributorDialog).GetField("m_listPrinters", ANY).GetValue(m_dialogForms[1]);
 			Assert.Equal("Scans - " + Path.Combine(m_sDir, "watch1"), printers.Items[0].ToString());
 		}
 	}
