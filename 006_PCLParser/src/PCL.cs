@@ -11,7 +11,7 @@ namespace PCLParser
 	{
         internal const char CHAR_ESC = (char) 27;
         internal const char CHAR_FORMFEED = '\f';
-        internal const char CHAR_CR = '\n';
+        internal const char CHAR_CR = '\r';
         internal const char CHAR_NL = '\n';
         internal const char FIELD_DELIM = ';';
 

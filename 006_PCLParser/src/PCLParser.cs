@@ -225,6 +225,15 @@ namespace PCLParser {
 
                   if (bResetRaster)
                     bReset = true;
+                } else {
+
+                  // Raster rows are wide commands too: their binary payload is skipped, so its bytes
+                  // are not read as form feeds or escapes.
+                  long lCmdPos = GetCommandPos(strmIn);
+                  int nBytes;
+
+                  if (lCmdPos >= 0 && IsWideCmd(out nBytes, strmIn, lCmdPos) == true && nBytes > 0)
+                    strmIn.Seek(strmIn.Position + nBytes, SeekOrigin.Begin);
                 }
 
               } else {
@@ -605,13 +614,14 @@ namespace PCLParser {
 
               bIsWideCmd = true;
 
-              // The bytes between the group and the 'W' are the decimal payload length, e.g.
-              // "120".
+              // The bytes between the group and the 'W' end with the decimal payload length, e.g.
+              // "120", or "2m120" when other parameters are combined before it.
               byte[] W = new byte[lCmdPos - strm.Position];
 
               n = strm.Read(W, 0, W.Length);
 
               string nBytesASCII = Encoding.ASCII.GetString(W);
+              nBytesASCII = nBytesASCII.Substring(nBytesASCII.LastIndexOfAny(PCL_CMDS.ToLower().ToCharArray()) + 1);
 
               nBytes = System.Convert.ToInt32(nBytesASCII);
             }

@@ -44,6 +44,26 @@ namespace OnsiteTests.PCL
 		}
 
 		[Fact]
+		public void RasterRowPayloadIsSkippedNotReadAsPageBreak()
+		{
+			// A compressed raster row ("2m" combined before the count) whose payload holds a form feed byte.
+			string sPage = COVER_PAGE.Replace("\x1b*p100x300Y", "\x1b*r1A\x1b*b2m3W\x01\f\x02\x1b*rB\x1b*p100x300Y");
+			string sFile = Path.GetTempFileName();
+			try
+			{
+				File.WriteAllBytes(sFile, Encoding.ASCII.GetBytes(sPage));
+				Hashtable tblPairs = ToPairs(new PCLParser.Parse().getValuePairs(sFile));
+
+				Assert.Equal("John Smith", tblPairs["Name"]);
+				Assert.Equal("jsmith@example.com", tblPairs["Recipient"]);
+			}
+			finally
+			{
+				File.Delete(sFile);
+			}
+		}
+
+		[Fact]
 		public void UnknownSymbolSetIsRejectedAndCrossesDomains()
 		{
 			PCLParser.Parse parser = new PCLParser.Parse();
