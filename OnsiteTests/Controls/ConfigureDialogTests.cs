@@ -114,6 +114,29 @@ namespace OnsiteTests.Controls
 		}
 
 		[Fact]
+		public void UrlChangeIsKeptOnlyAfterItsLoginPassesAndSavesTheAdvancedTabToo()
+		{
+			ServiceConfig sc = m_standIn.Config.ServiceConf;
+			string sURL = sc.IXMEFENWebservice;
+			m_dlg.Show();
+			Get<TextBox>(Get<URLSelector>(m_dlg, "urlSelector"), "txtSkin").Text = "other";
+			Get<CheckBox>(m_dlg, "m_cbCombinePCL").Checked = !sc.CombinePCLs;
+			bool bCombine = !sc.CombinePCLs;
+
+			Type(m_dlg, "m_txtPassword", "wrong");
+			Click("m_btnSave");
+			Assert.Equal(DialogResult.None, m_dlg.DialogResult);
+			// what a Cancel now leaves behind
+			Assert.Equal(sURL, sc.IXMEFENWebservice);
+
+			Type(m_dlg, "m_txtPassword", "secret");
+			Click("m_btnSave");
+			Assert.Equal(DialogResult.OK, m_dlg.DialogResult);
+			Assert.Contains("/ixmefen-other-ws/", sc.IXMEFENWebservice);
+			Assert.Equal(bCombine, sc.CombinePCLs);
+		}
+
+		[Fact]
 		public void AdvancedTabSettingsReachTheConfig()
 		{
 			ServiceConfig sc = m_standIn.Config.ServiceConf;

@@ -37,6 +37,29 @@ namespace OnsiteTests.Controls
 				Assert.Equal("1024", box.Text);
 				box.Value = 2000;
 				Assert.Equal(1024, box.Value);
+
+				// a value above 9 can be typed under its Minimum; text that is no number reads as no value
+				box.Text = "";
+				box.Minimum = 100;
+				Key(box, "150");
+				Assert.Equal(150, box.Value);
+				box.Text = "12a";
+				Assert.Equal(Int32.MinValue, box.Value);
+			}
+		}
+
+		[Fact]
+		public void DotMovesToTheNextByteOfTheAddress()
+		{
+			using (Form form = new Form())
+			{
+				IPAddressEdit edit = new IPAddressEdit();
+				form.Controls.Add(edit);
+				form.Show();
+				NumericTextBox byte0 = (NumericTextBox)typeof(IPAddressEdit).GetField("m_txtByte0", ANY).GetValue(edit);
+				byte0.Focus();
+				Key(byte0, "10.");
+				Assert.True(((Control)typeof(IPAddressEdit).GetField("m_txtByte1", ANY).GetValue(edit)).Focused);
 			}
 		}
 

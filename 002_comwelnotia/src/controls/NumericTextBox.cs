@@ -72,12 +72,13 @@ namespace com.welnotia.controls
 
 					// With Minimum 0 and Maximum 255, typing '6' after "25" gives "256", so the
 					// keystroke is dropped. A result past Int32 range makes Parse throw, and that
-					// keystroke is dropped too.
+					// keystroke is dropped too. A result below Minimum is kept while one more digit
+					// would stay within Maximum, so with Minimum 100 the "1" of "150" can be typed.
 					int nValue = m_nMin;
 					try
 					{
 						nValue = Int32.Parse(theNewText);
-						if(nValue >= m_nMin && nValue <= m_nMax)
+						if((nValue >= m_nMin || nValue <= m_nMax / 10) && nValue <= m_nMax)
 							base.WndProc(ref message);
 					}
 					catch (Exception)
@@ -99,7 +100,7 @@ namespace com.welnotia.controls
 					// an address can be typed straight across several boxes.
 					case CHAR_DOT:					// see if we can move to the next control
 						{
-							Control ctrl = GetNextControl(this, true);
+							Control ctrl = (Parent != null) ? Parent.GetNextControl(this, true) : null;
 							if(ctrl != null)
 								ctrl.Focus();
 						}
@@ -136,10 +137,12 @@ namespace com.welnotia.controls
 		[Description("Get/Set the numeric value of this edit")]
 		public int Value
 		{
-            // An empty box returns Int32.MinValue, which callers must treat as "no value".
+            // An empty box, or text that is no number (pasted or set through Text), returns
+            // Int32.MinValue, which callers must treat as "no value".
             get  { 
-				   if(this.Text.Length > 0)
-				   	  return Int32.Parse(this.Text); 
+				   int nValue;
+				   if(this.Text.Length > 0 && Int32.TryParse(this.Text, out nValue))
+				   	  return nValue; 
 				   else
 					   return Int32.MinValue;
                  } 

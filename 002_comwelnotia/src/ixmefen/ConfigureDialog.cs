@@ -506,16 +506,16 @@ namespace com.welnotia.ixmefen
 
 			if( IsValid( sender ) )
 			{
+				string sOldURL = m_cfg.ServiceConf.IXMEFENWebservice;
 				if( urlSelector.Modified )
 				{
-					// The new URL goes into the config before the login below is attempted, so it
-					// stays there even when that login fails.
+					// The new URL goes into the config before the login below is attempted, since
+					// the login reads it from there; a failed login puts the old one back.
 					m_cfg.ServiceConf.IXMEFENWebservice = urlSelector.AbsoluteURL;
 				}
 
-				// Any URL or login change triggers a login check, and this branch saves only the
-				// user and password, not the extension lists, checkboxes or printer from the
-				// Advanced tab.
+				// Any URL or login change triggers a login check. The Advanced tab is saved
+				// below once that check, if any, has passed.
 				if( urlSelector.Modified || LoginModified() )
 				{
 					// The third argument is true when the password box was not edited since the
@@ -531,11 +531,17 @@ namespace com.welnotia.ixmefen
 					}
 					else
 					{
+						if( urlSelector.Modified ) m_cfg.ServiceConf.IXMEFENWebservice = sOldURL;
 						MessageBox.Show( this, sRes, "SDX Client", MessageBoxButtons.OK, MessageBoxIcon.Error );
 					}
 
 				}
 				else
+				{
+					bOK = true;
+				}
+
+				if( bOK )
 				{
 					// Save newly created office doc list
 					string[] arr = new String[m_listBoxOffice.Items.Count];
@@ -553,7 +559,6 @@ namespace com.welnotia.ixmefen
 					m_cfg.ServiceConf.CreateCoverPage = m_cbCoverPage.Checked;
 
 					m_cfg.ServiceConf.Printer = (string) m_cmbPrinters.SelectedItem;
-					bOK = true;
 				}
 			}
 

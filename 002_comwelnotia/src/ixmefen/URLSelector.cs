@@ -210,7 +210,7 @@ namespace com.welnotia.ixmefen
 		{
 			// Also reports text typed directly into the URL box.
 			get { return bModified || txtURL.Modified; } 
-			set { bModified = value; }
+			set { bModified = value; txtURL.Modified = value; }
 		}
 
 		/// <summary>
