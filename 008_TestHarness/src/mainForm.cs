@@ -802,9 +802,18 @@ namespace TestHarness
 		//	*******************************************************************************
 		private void TimedTest(Object objState)
 		{
+			// The timer calls in on a pool thread: the batch runs on the form's thread, one at a time.
+			if (this.InvokeRequired)
+			{
+				this.BeginInvoke(new TimerCallback(TimedTest), new object[] { objState });
+				return;
+			}
+
 			// The start number is advanced before each timed batch, including the first, which
 			// runs at once. With Start 0 and Count 5, the batches write 5 to 9, then 10 to 14.
-			m_spinStart.Value = m_spinStart.Value + m_spinCount.Value;
+			// Past the box's maximum it starts again from its minimum, as the recipient range does.
+			decimal nNext = m_spinStart.Value + m_spinCount.Value;
+			m_spinStart.Value = (nNext > m_spinStart.Maximum) ? m_spinStart.Minimum : nNext;
 			GenerateTestFiles(m_txtDestination.Text);
 		}
 

@@ -101,27 +101,54 @@ namespace OnsiteTests.Harness
 			Assert.Equal(4, Directory.GetFiles(m_sDest).Length);
 		}
 
+		/// <summary>
+		/// Starts a continuous test on the shown form, runs its message loop until the first batch
+		/// wrote sLast, and stops it.
+		/// </summary>
+		private void RunFirstTimedBatch(string sLast)
+		{
+			m_form.Show();
+			((CheckBox)Field("m_cbTimed")).Checked = true;
+			Handler("OnGenerate");
+			for (int i = 0; i < 100 && !File.Exists(Path.Combine(m_sDest, sLast)); i++)
+			{
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(100);
+			}
+			Handler("OnStop");
+		}
+
 		[Fact]
 		public void ContinuousTestCyclesNumberedRecipientsUntilStop()
 		{
 			Fill("user@example.com", m_sAttach, m_sDest);
-			((CheckBox)Field("m_cbTimed")).Checked = true;
 			((CheckBox)Field("m_cbRange")).Checked = true;
 			((NumericUpDown)Field("m_spinCount")).Value = 3;
 			((NumericUpDown)Field("m_spinRangeFrom")).Value = 1;
 			((NumericUpDown)Field("m_spinRangeTo")).Value = 2;
-			Handler("OnGenerate");
+			System.Threading.Thread batchThread = null;
+			((NumericUpDown)Field("m_spinStart")).ValueChanged += delegate { batchThread = System.Threading.Thread.CurrentThread; };
 
-			// The first timed batch runs at once, its start advanced by the count: 8, 9, 10.
-			string sLast = Path.Combine(m_sDest, "trig10_.pdf");
-			for (int i = 0; i < 100 && !File.Exists(sLast); i++)
-				System.Threading.Thread.Sleep(100);
-			Handler("OnStop");
+			// The first timed batch runs at once, on the form's thread, its start advanced by the count: 8, 9, 10.
+			RunFirstTimedBatch("trig10_.pdf");
 
+			Assert.Same(System.Threading.Thread.CurrentThread, batchThread);
 			Assert.StartsWith("To=user1@example.com", File.ReadAllText(Path.Combine(m_sDest, "trig8.txt")));
 			Assert.StartsWith("To=user2@example.com", File.ReadAllText(Path.Combine(m_sDest, "trig9.txt")));
 			Assert.StartsWith("To=user1@example.com", File.ReadAllText(Path.Combine(m_sDest, "trig10.txt")));
 			Assert.True(((Button)Field("m_btnGenerate")).Enabled);
+		}
+
+		[Fact]
+		public void ContinuousTestStartsAgainFromZeroPastTheStartMaximum()
+		{
+			Fill("user@example.com", m_sAttach, m_sDest);
+			((NumericUpDown)Field("m_spinStart")).Value = 998;
+
+			RunFirstTimedBatch("trig1_.pdf");
+
+			Assert.Equal(0, ((NumericUpDown)Field("m_spinStart")).Value);
+			Assert.True(File.Exists(Path.Combine(m_sDest, "trig0.txt")));
 		}
 
 		[Theory]
