@@ -184,7 +184,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 				m_txtProxyUri.Text = m_onsiteConfig.ProxyConf.Address != null? m_onsiteConfig.ProxyConf.Address.AbsoluteUri : null;
 
 				// Recovery options are null when the lookup in the try above failed, and then the
-				// whole recovery section stays at its designer defaults.
+				// action list stays at its designer defaults.
 				if (m_recoveryOptions != null)
 				{
 
@@ -213,12 +213,13 @@ namespace com.welnotia.ixmefen.OnsiteController
 						m_listRecoverActions.Items.Add(item);
 					}
 
-					m_cbRecoverDequeue.Checked = m_onsiteConfig.ServiceConf.NoQueueOnError;
 					// The label text depends on the enabled state computed above. It also depends
 					// on whether the stored maximum is greater than zero.
 					m_lblMaxError.Text =  m_lblMaxError.Enabled? (m_onsiteConfig.ServiceConf.MaxUnexpectedSendErrors > 0? MAX_ERRORS_ENABLED : MAX_ERRORS_ALLOWED) : MAX_ERRORS_DISABLE;
-					m_spinRecoverMaxErrors.Value = (decimal)m_onsiteConfig.ServiceConf.MaxUnexpectedSendErrors;
 				}
+				// The stored values are loaded in any case, as m_btnOK_Click writes them back.
+				m_cbRecoverDequeue.Checked = m_onsiteConfig.ServiceConf.NoQueueOnError;
+				m_spinRecoverMaxErrors.Value = (decimal)m_onsiteConfig.ServiceConf.MaxUnexpectedSendErrors;
 
 
 				string[] omitFields = m_onsiteConfig.ServiceConf.OmitErrorFields;
@@ -337,11 +338,10 @@ namespace com.welnotia.ixmefen.OnsiteController
 					m_onsiteConfig.ServiceConf.ReportInterval = new System.TimeSpan(0,(int)m_spinReport.Value ,0);
 				System.TimeSpan tsNew;
 
-				// The spin's Value is cast to int, so a fractional value loaded earlier is cut
-				// down. A 1.5 minute watch saved in minutes becomes 1 minute, and the change test
-				// below then stores it.
+				// Minutes keep their fraction, so a 1.5 minute watch loaded earlier stays 90 seconds
+				// (the config stores whole milliseconds).
 				if (m_radMinutes.Checked)
-					tsNew = new TimeSpan(0, (int)m_spinWatch.Value, 0);
+					tsNew = TimeSpan.FromMinutes((double)m_spinWatch.Value);
 				else
 					tsNew = new TimeSpan(0, 0, (int)m_spinWatch.Value);
 

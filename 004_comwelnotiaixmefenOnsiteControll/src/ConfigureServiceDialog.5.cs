@@ -561,7 +561,14 @@ namespace com.welnotia.ixmefen.OnsiteController
 					srv.Url = m_onsiteConfig.ServiceConf.IXMEFENWebservice;
 				}
 
-				wsResult = srv.isRegisteredUser(user,password,true,user);
+				try
+				{
+					wsResult = srv.isRegisteredUser(user,password,true,user);
+				}
+				catch (Exception ex)
+				{
+					wsResult = "SDX Webservice error:\n" + ex.Message;
+				}
 				
 				if ( wsResult.Equals( Constants.WS_RESULT_YES) ) 
 				{
@@ -614,7 +621,14 @@ namespace com.welnotia.ixmefen.OnsiteController
 					srv.Url = m_onsiteConfig.ServiceConf.IXMEFENWebservice;
 				}
 
-				wsResult = srv.isRegisteredUser(user,password,true,m_txtPaperOutAccount.Text);
+				try
+				{
+					wsResult = srv.isRegisteredUser(user,password,true,m_txtPaperOutAccount.Text);
+				}
+				catch (Exception ex)
+				{
+					wsResult = "SDX Webservice error:\n" + ex.Message;
+				}
 				
 				if ( wsResult.Equals( Constants.WS_RESULT_YES) ) 
 				{

@@ -78,7 +78,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 			if(fi.Exists)
 			{
 				byte[] pfxBytes = null;
-				using(FileStream fs = new FileStream(sFile, FileMode.Open))
+				using(FileStream fs = new FileStream(sFile, FileMode.Open, FileAccess.Read))
 				{
 					pfxBytes = new byte[fi.Length];
 					fs.Read(pfxBytes,0,pfxBytes.Length);

@@ -103,6 +103,16 @@ namespace OnsiteTests.ConfigureDialog
 				Assert.Equal("paperout:1001 is a valid paper out account", driver.Messages[1]);
 				Assert.DoesNotContain("valid paper out account", (string)driver.Messages[2]);
 			}
+			// an unreachable service is reported, not thrown
+			m_standIn.Config.ServiceConf.IXMEFENWebservice = "http://127.0.0.1:1/ixmefen-demo-ws/services/IXMEFENService";
+			using (DialogDriver driver = Open())
+			{
+				driver.Type("m_txtPaperOutAccount", "paperout:1001");
+				driver.Click("m_btnValidate");
+				driver.Click("m_btnCheckPaperOutAccount");
+				Assert.Equal(2, driver.Messages.Count);
+				Assert.All(driver.Messages.ToArray(), m => Assert.StartsWith("SDX Webservice error", (string)m));
+			}
 		}
 			[Fact]
 		public void PackageFieldsAreListedFromASampleAndSetFromTheList()
@@ -235,6 +245,18 @@ namespace OnsiteTests.ConfigureDialog
 		}
 
 		[Fact]
+		public void OkKeepsAWatchIntervalOfPartMinutes()
+		{
+			m_standIn.Config.ServiceConf.WatchInterval = TimeSpan.FromSeconds(90);
+			using (DialogDriver driver = Open())
+			{
+				driver.Click("m_btnOK");
+				Assert.Equal(DialogResult.OK, driver.Dialog.DialogResult);
+			}
+			Assert.Equal(TimeSpan.FromSeconds(90), Reload().ServiceConf.WatchInterval);
+		}
+
+		[Fact]
 		public void AutoPrintSettingsAreSaved()
 		{
 			string sLegal = Directory.CreateDirectory(Path.Combine(m_standIn.Dir, "legal")).FullName;
@@ -291,6 +313,21 @@ namespace OnsiteTests.ConfigureDialog
 			Assert.True(smtp.Logging);
 			Assert.False(smtp.AllowFiltered);
 			Assert.Equal("10.1.2.3", ((IPRange)Assert.Single(smtp.IPFilters)).Address.ToString());
+		}
+
+		[Fact]
+		public void CertificateFileOpenInAnotherProgramIsRead()
+		{
+			string sPfx = Path.Combine(m_standIn.Dir, "server.pfx");
+			File.WriteAllBytes(sPfx, new byte[] { 0x30, 0x00 });
+			Type dlgType = typeof(com.welnotia.ixmefen.OnsiteController.ConfigureServiceDialog).Assembly.GetType("com.welnotia.ixmefen.OnsiteController.SelectCertDlg");
+			using (new FileStream(sPfx, FileMode.Open, FileAccess.Read, FileShare.Read))
+			using (Form dlg = (Form)Activator.CreateInstance(dlgType, true))
+			{
+				// the file is read; checking it as a PFX needs crypt32, which only Windows has
+				Exception ex = Assert.Throws<System.Reflection.TargetInvocationException>(delegate { DialogDriver.Call(dlg, "LoadCertStore", sPfx, ""); });
+				Assert.IsType<DllNotFoundException>(ex.InnerException);
+			}
 		}
 
 		[Fact]
