@@ -66,10 +66,16 @@ namespace com.welnotia.ixmefen.OnsiteController
 				XmlTextReader xrdr = new XmlTextReader(sConfigCopyPath);
 				// A null resolver stops the reader from fetching external DTDs or entities.
 				xrdr.XmlResolver = null;
-				xmlDoc.Load(xrdr);
-				xrdr.Close();
-				xrdr = null;
-				File.Delete(sConfigCopyPath);
+				try
+				{
+					xmlDoc.Load(xrdr);
+				}
+				finally
+				{
+					xrdr.Close();
+					xrdr = null;
+					File.Delete(sConfigCopyPath);
+				}
 				// Missing Settings or Ports elements are created in memory only. They reach disk
 				// only when Add saves the document.
 				xmlConfig = (XmlElement)(xmlDoc.SelectSingleNode("/Settings/Ports"));
@@ -152,50 +158,67 @@ namespace com.welnotia.ixmefen.OnsiteController
 
 					// we add the ptw config info to the PD xml config, as required
 					
-					// create the port
-					PORT_INFO_1 pi = new PORT_INFO_1();
-					pi.pPortName = sName;
-					// The port name is the same as the printer name, and AddPrinter below connects
-					// the two. The config is already saved at this point, so a failure here leaves
-					// the entry in the file with no port or printer. In that case null is
-					// returned.
-					if(PrintDistributor.AddPortExW(0,1,ref pi,"Print Distributor 3"))
+					try
 					{
-						// create the printer
-						PRINTER_INFO_2 prninfo = new PRINTER_INFO_2();
-						prninfo.Attributes = 0;
-						prninfo.AveragePPM = 0;
-						prninfo.cJobs = 0;
-						prninfo.DefaultPriority = 0;
-						prninfo.pComment = sComment;
-						prninfo.pDatatype = 0;
-						prninfo.pDevMode = 0;
-						prninfo.pDriverName = sPrinterDriver;
-						prninfo.pLocation = 0;
-						prninfo.pParameters = 0;
-						prninfo.pPortName = sName;
-						prninfo.pPrinterName = sName;
-						prninfo.pPrintProcessor = "WinPrint";
-						prninfo.Priority = 0;
-						prninfo.pSecurityDescriptor = 0;
-						prninfo.pSepFile = 0;
-						prninfo.pServerName = 0;
-						prninfo.pShareName = 0;
-						prninfo.StartTime = 0;
-						prninfo.Status = 0;
-						prninfo.UntilTime = 0;
-						// Level 2 takes a PRINTER_INFO_2. Zero fields are left for the spooler to
-						// fill with defaults. On failure null is returned, but the saved config
-						// and the new port remain.
-						if(IntPtr.Zero == PrintDistributor.AddPrinter(0, 2, ref prninfo))
+						// create the port
+						PORT_INFO_1 pi = new PORT_INFO_1();
+						pi.pPortName = sName;
+						// The port name is the same as the printer name, and AddPrinter below connects
+						// the two. The config is already saved at this point; on a failure here the
+						// finally block takes the entry out again and null is returned.
+						if(PrintDistributor.AddPortExW(0,1,ref pi,"Print Distributor 3"))
 						{
-							Console.WriteLine("Error creating printer "+prninfo.pPrinterName+" "+Marshal.GetLastWin32Error());
+							// create the printer
+							PRINTER_INFO_2 prninfo = new PRINTER_INFO_2();
+							prninfo.Attributes = 0;
+							prninfo.AveragePPM = 0;
+							prninfo.cJobs = 0;
+							prninfo.DefaultPriority = 0;
+							prninfo.pComment = sComment;
+							prninfo.pDatatype = 0;
+							prninfo.pDevMode = 0;
+							prninfo.pDriverName = sPrinterDriver;
+							prninfo.pLocation = 0;
+							prninfo.pParameters = 0;
+							prninfo.pPortName = sName;
+							prninfo.pPrinterName = sName;
+							prninfo.pPrintProcessor = "WinPrint";
+							prninfo.Priority = 0;
+							prninfo.pSecurityDescriptor = 0;
+							prninfo.pSepFile = 0;
+							prninfo.pServerName = 0;
+							prninfo.pShareName = 0;
+							prninfo.StartTime = 0;
+							prninfo.Status = 0;
+							prninfo.UntilTime = 0;
+							// Level 2 takes a PRINTER_INFO_2. Zero fields are left for the spooler to
+							// fill with defaults. On failure null is returned, and the new port
+							// remains.
+							IntPtr hPrinter = PrintDistributor.AddPrinter(0, 2, ref prninfo);
+							if(IntPtr.Zero == hPrinter)
+							{
+								Console.WriteLine("Error creating printer "+prninfo.pPrinterName+" "+Marshal.GetLastWin32Error());
+							}
+							else
+							{
+								PrintDistributor.ClosePrinter(hPrinter);
+								retPrinter = newPtw;
+							}
 						}
-						else
+					}
+					finally
+					{
+						// A port or printer that could not be created takes its entry out of the config
+						// again, so that the name and folder can be tried once more.
+						if(retPrinter == null)
 						{
-							retPrinter = newPtw;
+							XmlNode xmlPorts = xmlDoc.SelectSingleNode("/Settings/Ports");
+							xmlPorts.RemoveChild(xmlPorts.LastChild);
+							xmlDoc.Save(sTempConfigPath);
+							File.Delete(m_sCfgPath);
+							File.Move(sTempConfigPath, m_sCfgPath);
 						}
-					}	
+					}
 				}
 			}
 			return retPrinter;
@@ -205,21 +228,23 @@ namespace com.welnotia.ixmefen.OnsiteController
 		public bool DeletePrinter(string sPrinter)
 		{
 			IntPtr hPrinter = new IntPtr(0);
+			bool bDeleted = false;
 			
 			// Open the printer.
     
 			if(OpenPrinter(sPrinter, out hPrinter, IntPtr.Zero))
 			{
 				// delete the printer
-				if (!PrintDistributor.DeletePrinter(hPrinter))
+				bDeleted = PrintDistributor.DeletePrinter(hPrinter);
+				if (!bDeleted)
 				{
-					int error =  Marshal.GetLastWin32Error();
+					Console.WriteLine("Error deleting printer "+sPrinter+" "+Marshal.GetLastWin32Error());
 				}
 				PrintDistributor.ClosePrinter(hPrinter);
 			}
 			
-			// The result is always false, whether or not the delete succeeded.
-			return false;
+			// False when the printer could not be opened or deleted.
+			return bDeleted;
 		}
 
 		//-------------------------------------------------------

@@ -300,7 +300,9 @@ namespace com.welnotia.ixmefen.OnsiteController
 			PrinterToWatch ptw = (PrinterToWatch)m_listPrinters.SelectedItem;
 			try
 			{
-				m_pd.DeletePrinter( ptw.Label );
+				if ( ! m_pd.DeletePrinter( ptw.Label ) )
+					MessageBox.Show( this, "The printer could not be deleted.",
+						"Print Distributor", MessageBoxButtons.OK, MessageBoxIcon.Error );
 			}
 			catch ( Exception ex )
 			{

@@ -430,5 +430,28 @@ namespace OnsiteTests.Controller
 			ListBox printers = (ListBox)typeof(PrintDistributorDialog).GetField("m_listPrinters", ANY).GetValue(m_dialogForms[1]);
 			Assert.Equal("Scans - " + Path.Combine(m_sDir, "watch1"), printers.Items[0].ToString());
 		}
+
+		[Fact]
+		public void PrinterThatCannotBeCreatedLeavesNoPrintDistributorEntry()
+		{
+			OnsiteConfig cfg = SavedConfig(".pcl");
+			string sPDConfig = Path.Combine(NewFolder("pd3"), "config.xml");
+			File.WriteAllText(sPDConfig, "<Settings><Ports /></Settings>");
+			Start();
+			using (PrintDistributorDialog dlg = new PrintDistributorDialog(cfg, sPDConfig))
+			{
+				Func<string, Control> field = s => (Control)typeof(PrintDistributorDialog).GetField(s, ANY).GetValue(dlg);
+				field("m_cmbDriver").Text = "Generic / Text Only";
+				field("m_cmbWatch").Text = Path.Combine(m_sDir, "watch1");
+				field("m_txtName").Text = "Scans";
+				// No spooler here, so adding the port fails; a second try meets that failure again, not a duplicate.
+				Call(dlg, "OnAdd", dlg, EventArgs.Empty);
+				Call(dlg, "OnAdd", dlg, EventArgs.Empty);
+				Assert.Equal(0, ((ListBox)field("m_listPrinters")).Items.Count);
+			}
+			Assert.Equal(2, m_messages.Count);
+			foreach (string sMessage in m_messages)
+				Assert.StartsWith("The printer could not be created: ", sMessage);
+		}
 	}
 }
