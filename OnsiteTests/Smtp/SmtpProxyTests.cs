@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Text;
 using Xunit;
 using MimeKit;
@@ -110,6 +111,16 @@ namespace OnsiteTests.Smtp
 
 			string[] arrFiles = SmtpRig.WaitFiles(m_rig.PackageDir, "scan.pdf");
 			Assert.Equal(m_arrData, File.ReadAllBytes(arrFiles[0]));
+		}
+
+		[Fact]
+		public void AnUnreadableQueuedMailDoesNotStallTheQueue()
+		{
+			File.WriteAllText(Path.Combine(m_rig.Config.SMTPConf.Store, "empty" + LumiSoft.Net.Core.MSG_FILE_EXT), "");
+			typeof(SMTPConfig).GetField("m_nSMTPHandler", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(m_rig.Config.SMTPConf, 1);
+			m_rig.Start();
+			m_rig.Send(SmtpRig.Mail(SmtpRig.SENDER, "alice@example.com", "Next", "n.txt", m_arrData), "client.example.test");
+			Assert.Single(SmtpRig.WaitFiles(m_rig.PackageDir));
 		}
 
 		[Fact]

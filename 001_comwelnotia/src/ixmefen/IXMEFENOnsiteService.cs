@@ -831,28 +831,30 @@ namespace com.welnotia.ixmefen
 			Exception exp = null;
 			try
 			{
-				StreamWriter writer = new StreamWriter(sFilename);
-				writer.WriteLine("Date,Time,Type,Message,Category");
-				foreach(EventLogEntry eve in m_serviceLog.Entries)
+				using(StreamWriter writer = new StreamWriter(sFilename))
 				{
-					writer.Write(eve.TimeGenerated.ToUniversalTime().ToShortDateString());
-					writer.Write(",");
-					writer.Write(eve.TimeGenerated.ToUniversalTime().ToShortTimeString());
-					writer.Write(",");
-					writer.Write(eve.EntryType.ToString());
-					writer.Write(",");
-					// Newlines become ':' and commas become ';' so that each entry stays one
-					// five-column CSV row.
-					string sMesg = eve.Message.Replace(Environment.NewLine,":");
-					sMesg = sMesg.Replace("\n",":");
-					sMesg=  sMesg.Replace(',',';');
-					sMesg = sMesg.Trim();
-					writer.Write(sMesg);
-					writer.Write(",");
-					writer.Write(eve.Category); 
-					writer.WriteLine();
+					writer.WriteLine("Date,Time,Type,Message,Category");
+					foreach(EventLogEntry eve in m_serviceLog.Entries)
+					{
+						writer.Write(eve.TimeGenerated.ToUniversalTime().ToShortDateString());
+						writer.Write(",");
+						writer.Write(eve.TimeGenerated.ToUniversalTime().ToShortTimeString());
+						writer.Write(",");
+						writer.Write(eve.EntryType.ToString());
+						writer.Write(",");
+						// Newlines become ':' and commas become ';' so that each entry stays one
+						// five-column CSV row.
+						string sMesg = eve.Message.Replace(Environment.NewLine,":");
+						sMesg = sMesg.Replace("\n",":");
+						sMesg=  sMesg.Replace(',',';');
+						sMesg = sMesg.Trim();
+						writer.Write(sMesg);
+						writer.Write(",");
+						writer.Write(eve.Category); 
+						writer.WriteLine();
+					}
+					writer.Close();
 				}
-				writer.Close();
 			}
 			catch(Exception e)
 			{
@@ -1068,7 +1070,10 @@ namespace com.welnotia.ixmefen
 					{
 						StartMonitorService();
 					}
-					if(m_bRegistered)
+					// The other monitor timer can re-register meanwhile, which nulls and replaces
+					// the wrapper, so it is read once here.
+					MonitorServiceWrapper wsMonitor = m_wsMonitor;
+					if(m_bRegistered && wsMonitor != null)
 					{			
 						// m_nTries is non-zero while sender restarts are failing in a row. Pings
 						// are skipped until a package is sent again.
@@ -1079,13 +1084,13 @@ namespace com.welnotia.ixmefen
 							try
 							{
 								Logger.Log(Logger.LogType.LOG_DETAIL, "Ping SDX");
-								string res = m_wsMonitor.MonitorPing(m_config.ServiceConf.SiteID);
+								string res = wsMonitor.MonitorPing(m_config.ServiceConf.SiteID);
 								if(!res.StartsWith(Constants.WS_RESULT_OK))
 								{
 									bFailed = true;
 									ReportError("Pinging monitor", res, null, 
 										null, SmtpMessageType.GeneralError,
-										m_wsMonitor.Url);
+										wsMonitor.Url);
 								}
                                 else
                                     SetStatus(ConnectionStatusEventArgs.Status.CONNECTED);
@@ -1093,26 +1098,26 @@ namespace com.welnotia.ixmefen
 							catch(System.UriFormatException exp)
 							{
 								ReportError("Pinging monitor", URL_ERROR, exp, null, SmtpMessageType.FatalError,
-									m_wsMonitor.Url);
+									wsMonitor.Url);
 								SetStatus(ConnectionStatusEventArgs.Status.URL_ERROR);
 							}
 							catch (System.Net.WebException exp)
 							{
 								ReportError("Pinging monitor", CONNECT_FAILED, exp, null, SmtpMessageType.GeneralError,
-									m_wsMonitor.Url);
+									wsMonitor.Url);
 								SetStatus(ConnectionStatusEventArgs.Status.DOWN);
 							}
 							catch(System.Web.Services.Protocols.SoapException exp)
 							{
 								ReportError("Pinging monitor", CONNECT_FAILED, exp, null, SmtpMessageType.GeneralError,
-									m_wsMonitor.Url);
+									wsMonitor.Url);
 								SetStatus(ConnectionStatusEventArgs.Status.DOWN);
 							}
 							catch(Exception exp)
 							{
 								bFailed=true;
 								ReportError("Pinging monitor", UNEXPECTED_ERROR, exp, null, SmtpMessageType.GeneralError,
-									m_wsMonitor.Url);
+									wsMonitor.Url);
 							}
 							// Only a non-OK reply or an unexpected exception forces
 							// re-registration. Web and SOAP errors only mark the status as down
@@ -1144,7 +1149,10 @@ namespace com.welnotia.ixmefen
 					{
 						StartMonitorService();
 					}
-					if(m_bRegistered)
+					// The other monitor timer can re-register meanwhile, which nulls and replaces
+					// the wrapper, so it is read once here.
+					MonitorServiceWrapper wsMonitor = m_wsMonitor;
+					if(m_bRegistered && wsMonitor != null)
 					{
 						// As with pinging, reports pause while sender restarts are pending.
 						if(m_nTries == 0)
@@ -1154,13 +1162,13 @@ namespace com.welnotia.ixmefen
 							try
 							{
 								Logger.Log(Logger.LogType.LOG_DETAIL, "Report SDX");
-								string res = m_wsMonitor.MonitorReport(m_config.ServiceConf.SiteID,
+								string res = wsMonitor.MonitorReport(m_config.ServiceConf.SiteID,
 									m_counts.PackageTotal,m_counts.Packages);
 								if(!res.StartsWith(Constants.WS_RESULT_OK))
 								{
 									bFailed = true;
 									ReportError("Reporting to monitor", res, null, null,
-										SmtpMessageType.GeneralError,m_wsMonitor.Url);
+										SmtpMessageType.GeneralError,wsMonitor.Url);
 								}
 								else
 								{
@@ -1173,21 +1181,21 @@ namespace com.welnotia.ixmefen
 							}
 							catch(System.UriFormatException exp)
 							{
-								string[] args = {exp.Message,m_wsMonitor.Url};
+								string[] args = {exp.Message,wsMonitor.Url};
 								ReportError("Reporting to monitor", URL_ERROR, exp, null,
 									SmtpMessageType.FatalError, args);
 								SetStatus(ConnectionStatusEventArgs.Status.URL_ERROR);
 							}
 							catch (System.Net.WebException exp)
 							{
-								string[] args = {exp.Message,m_wsMonitor.Url};
+								string[] args = {exp.Message,wsMonitor.Url};
 								ReportError("Reporting to monitor", CONNECT_FAILED, exp, null,
 									SmtpMessageType.GeneralError, args);
 								SetStatus(ConnectionStatusEventArgs.Status.DOWN);
 							}
 							catch(System.Web.Services.Protocols.SoapException exp)
 							{
-								string[] args = {exp.Message,m_wsMonitor.Url};
+								string[] args = {exp.Message,wsMonitor.Url};
 								ReportError("Reporting to monitor", CONNECT_FAILED, exp, null,
 									SmtpMessageType.GeneralError, args);
 								SetStatus(ConnectionStatusEventArgs.Status.DOWN);
@@ -1197,7 +1205,7 @@ namespace com.welnotia.ixmefen
 							{
 								bFailed = true;
 								ReportError("Reporting to monitor", UNEXPECTED_ERROR, exp, null, SmtpMessageType.GeneralError,
-									m_wsMonitor.Url);
+									wsMonitor.Url);
 							}
 							if(bFailed)
 							{
@@ -1274,8 +1282,14 @@ namespace com.welnotia.ixmefen
 			{
 				string type = PackageReportTypeStrings[(int)rprtType];
 				// Only services already created by GetService are queried, so a URL is reported on
-				// after it has been used in this run.
-				foreach(IXMEFENServiceWrapper ixmefenService in m_mapServices.Values)
+				// after it has been used in this run. The sender thread adds to the map and a
+				// restart clears it, so a copy taken under its lock is enumerated.
+				ArrayList listServices;
+				lock(m_mapServices)
+				{
+					listServices = new ArrayList(m_mapServices.Values);
+				}
+				foreach(IXMEFENServiceWrapper ixmefenService in listServices)
 				{
 					try
 					{
@@ -2104,16 +2118,19 @@ namespace com.welnotia.ixmefen
 		{
 			// One wrapper is cached per exact URL string until Stop. Proxy settings are applied
 			// only when the wrapper is created.
-			service = (IXMEFENServiceWrapper)m_mapServices[sUrl];
-		
-			if(service == null)
+			lock(m_mapServices)
 			{
-				service = new IXMEFENServiceWrapper(m_config.ServiceConf.IXMEFENUser,m_config.ServiceConf.IXMEFENPassword,
-					true);
-				service.Url = sUrl;
-				SetProxy(service.WebService);
-				m_mapServices.Add(sUrl, service);
-			}		
+				service = (IXMEFENServiceWrapper)m_mapServices[sUrl];
+			
+				if(service == null)
+				{
+					service = new IXMEFENServiceWrapper(m_config.ServiceConf.IXMEFENUser,m_config.ServiceConf.IXMEFENPassword,
+						true);
+					service.Url = sUrl;
+					SetProxy(service.WebService);
+					m_mapServices.Add(sUrl, service);
+				}
+			}
 		}
 		private void SetProxy(System.Web.Services.Protocols.HttpWebClientProtocol webClient)
 		{
@@ -2190,8 +2207,11 @@ namespace com.welnotia.ixmefen
 				m_parserLoader = null;
 			}
 			StopDailyTimer();
-			foreach(IXMEFENServiceWrapper service in m_mapServices.Values){service.Dispose();}
-			m_mapServices.Clear();
+			lock(m_mapServices)
+			{
+				foreach(IXMEFENServiceWrapper service in m_mapServices.Values){service.Dispose();}
+				m_mapServices.Clear();
+			}
 		}
 		#endregion
 		internal PackageCounts Counts

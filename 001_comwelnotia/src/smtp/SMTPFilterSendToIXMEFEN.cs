@@ -157,7 +157,8 @@ namespace com.welnotia.smtp
 						this.Proxy.Log.Log(Logger.LogType.ERROR, ex.ToString());
 
 						// Address, network and SOAP errors are treated as temporary and bounced as
-						// a delay; all other errors are bounced as a failure.
+						// a delay; all other errors are bounced as a failure, except an error reply
+						// that PackageSent has already bounced.
 						if (ex is System.UriFormatException ||
 							ex is WebException ||
 							ex is SoapException)
@@ -165,7 +166,7 @@ namespace com.welnotia.smtp
 							//Queue mail for resending
 							Proxy.BounceMail("Delay forwarding to SDX ", ex, mail, SmtpMessageType.WS_DELAY);
 						}
-						else
+						else if (!(ex is StoreException))
 						{
 							Proxy.BounceMail("Failed to send to SDX ", ex, mail, SmtpMessageType.WS_FAIL);
 						}

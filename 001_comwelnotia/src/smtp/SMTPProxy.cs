@@ -138,6 +138,7 @@ namespace com.welnotia.smtp
 					Directory.CreateDirectory(sStore);
 				}
 				
+				m_webService.Url = service.Config.ServiceConf.IXMEFENWebservice;
 				m_MailQueue = new SynchronizedQueue();
 				string[] files = Directory.GetFiles(m_Service.Config.SMTPConf.Store, '*' + Core.MSG_FILE_EXT);
 
@@ -154,7 +155,6 @@ namespace com.welnotia.smtp
 				}
 				m_logger.Log(Logger.LogType.General, "Total SMTP Handlers = " + service.Config.SMTPConf.Handlers);
 				
-				m_webService.Url = service.Config.ServiceConf.IXMEFENWebservice;
 				m_ConnStatus = m_Service.Status;
 				
 				#region SMTP Server
@@ -437,18 +437,18 @@ namespace com.welnotia.smtp
 		{
 			byte[] buf = null;
 			FileInfo oInfo = new FileInfo(sMail);
-
-			using (FileStream stream=new FileStream(sMail,FileMode.Open,FileAccess.Read,FileShare.Read))
-			{
-				buf = new byte[oInfo.Length];
-				stream.Read(buf, 0, buf.Length);
-				stream.Close();
-			}
-			MimeParser oParser = new MimeParser(buf);
-
-			SMTPMail mail = new SMTPMail(sMail, oParser);
+			SMTPMail mail = null;
 			try
 			{
+				using (FileStream stream=new FileStream(sMail,FileMode.Open,FileAccess.Read,FileShare.Read))
+				{
+					buf = new byte[oInfo.Length];
+					stream.Read(buf, 0, buf.Length);
+					stream.Close();
+				}
+				MimeParser oParser = new MimeParser(buf);
+
+				mail = new SMTPMail(sMail, oParser);
 				SMTPAction oAction = SMTPAction.pass;
 				foreach (SMTPFilter oFilter in m_arrFilters)
 				{
@@ -494,8 +494,19 @@ namespace com.welnotia.smtp
 			}
 			catch (Exception e)
 			{
-				m_proxy.BounceMail("SMTP SDX proxy error " + e.Message, 
-					e, mail, SmtpMessageType.AlertRecipientBcc);
+				// A file that cannot be read or parsed has no sender to bounce to, so it is only
+				// reported and stays in the store.
+				if (mail == null)
+				{
+					m_proxy.Service.LogError("SMTP SDX proxy could not read " + sMail, e, null,
+						m_proxy.WebService.Url, SmtpMessageType.AlertRecipientBcc);
+				}
+				else
+				{
+					m_proxy.BounceMail("SMTP SDX proxy error " + e.Message, 
+						e, mail, SmtpMessageType.AlertRecipientBcc);
+					File.Delete(sMail);
+				}
 			}
 		}
 	}
