@@ -80,12 +80,15 @@ namespace com.welnotia.ixmefen
 											// folder must be writable.
 											CompressionUtils.CompressFile(attachments[i], fpath);
 										}
-										FileStream myFile = File.OpenRead(fpath);
-										byte[] myFileData = new byte[myFile.Length];
-										// A single Read is assumed to fill the whole buffer; the
-										// length comes from the stream before reading.
-										myFile.Read(myFileData, 0, myFileData.Length);
-										myFile.Close();
+										byte[] myFileData;
+										using(FileStream myFile = File.OpenRead(fpath))
+										{
+											myFileData = new byte[myFile.Length];
+											// A single Read is assumed to fill the whole buffer; the
+											// length comes from the stream before reading.
+											myFile.Read(myFileData, 0, myFileData.Length);
+											myFile.Close();
+										}
 										attachmentsForSend[i].content = myFileData;
 										attachmentsForSend[i].contentType = "unknown";
 										FileInfo myFileInfo = new FileInfo(attachments[i]);
@@ -116,6 +119,9 @@ namespace com.welnotia.ixmefen
 							// if no files have problems send the package
 							if(i == attachmentsForSend.Length)
 							{
+								// Set before BeginsendPackage, whose callback may run EndSend and
+								// clear it before the call returns.
+								m_bSending = true;
 								m_wsIXMEFENService.BeginsendPackage(
 									m_cfg.ServiceConf.IXMEFENUser, 
 									m_cfg.ServiceConf.IXMEFENPassword,
@@ -130,9 +136,6 @@ namespace com.welnotia.ixmefen
 									CallBack,
 									package
 									);
-								// Set after BeginsendPackage returns, so a Cancel issued before
-								// that point does nothing.
-								m_bSending = true;
 							}
 						}
 						else
