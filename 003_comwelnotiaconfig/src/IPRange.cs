@@ -40,7 +40,8 @@ namespace com.welnotia.config
 				{
 					long lMask = GetMaskLong(m_nMaskLen);
 					long lValue = lMask & GetLong(m_IPAddress);
-					lValue++;
+					if(m_nMaskLen < 31)
+						lValue++;
 					return GetAddress(lValue);
 				}
 				else
@@ -56,7 +57,8 @@ namespace com.welnotia.config
 					long lMask = GetMaskLong(m_nMaskLen);
 					long lMaskNeg = (long) Math.Pow(2, 32-m_nMaskLen) - 1;
 					long lValue = (GetLong(m_IPAddress) & lMask) | lMaskNeg;
-					lValue--;
+					if(m_nMaskLen < 31)
+						lValue--;
 					return GetAddress(lValue);
 				}
 				else
@@ -86,6 +88,8 @@ namespace com.welnotia.config
 				int nCompareMax = Compare(addr, Max);
 				bInRange = (nCompareMin >= 0 && nCompareMax <= 0);
 			}
+			else
+				bInRange = addr.Equals(m_IPAddress);
 			return bInRange;
 		}
 

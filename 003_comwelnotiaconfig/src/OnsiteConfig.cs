@@ -229,6 +229,7 @@ namespace com.welnotia.config
                   }
                   catch (XmlException e)
                   {
+                        tr.Close();
                         Utility.LogError("Exception reading XML config: " + e.ToString());
                   Modified = true;
                   bRet = false;
@@ -265,6 +266,7 @@ namespace com.welnotia.config
                  
                   if(Modified)
                   {
+                        int nFileVersion = Common.FileVersion;
                         try
                         {
                               // this a check the file has been saved once if
@@ -298,7 +300,7 @@ namespace com.welnotia.config
                               // Rolls the version back so a failed write does not skip a number.
                               // Modified is still cleared afterwards, so the same changes are not
                               // retried on the next save.
-                              Common.FileVersion = --Common.FileVersion;
+                              Common.FileVersion = nFileVersion;
 
                               if(m_bNoLog)
                               {

@@ -356,44 +356,51 @@ namespace com.welnotia.config
       }
 
       string sTempFile = Path.GetTempFileName();
-      using ( FileStream tempStream = new FileStream( sTempFile, FileMode.Create, FileAccess.ReadWrite, FileShare.None ) )
+      try
       {
-        PdfStamper pdfform = new PdfStamper( pdfReader, tempStream );
-        pdfform.FormFlattening = true;
-        AcroFields af = pdfform.AcroFields;
-
-        ICollection fieldlist = new System.Collections.Generic.List<string>( af.Fields.Keys );
-        Array sortedFields = Array.CreateInstance( typeof( string ), fieldlist.Count );
-        fieldlist.CopyTo( sortedFields, 0 );
-        AcroFieldComparer comp = new AcroFieldComparer( af );
-        Array.Sort( sortedFields, comp );
-        foreach ( string fld in sortedFields )
+        using ( FileStream tempStream = new FileStream( sTempFile, FileMode.Create, FileAccess.ReadWrite, FileShare.None ) )
         {
-          string sField = fld.Trim();
-          string sValue = af.GetField( sField ).Trim();
-          // check for cover page sheet terminat
-          bool bBreak = false;
-          foreach ( string strTerminator in COVERPAGE_TERMINATORS )
-          {
-            if ( sValue.Equals( strTerminator ) )
-            {
-              bBreak = true;
-              break;
-            }
-          }
-          if ( bBreak )
-            break;
+          PdfStamper pdfform = new PdfStamper( pdfReader, tempStream );
+          pdfform.FormFlattening = true;
+          AcroFields af = pdfform.AcroFields;
 
-          ArrayList listValues = (ArrayList)mapFields[sField];
-          if ( listValues == null )
+          ICollection fieldlist = new System.Collections.Generic.List<string>( af.Fields.Keys );
+          Array sortedFields = Array.CreateInstance( typeof( string ), fieldlist.Count );
+          fieldlist.CopyTo( sortedFields, 0 );
+          AcroFieldComparer comp = new AcroFieldComparer( af );
+          Array.Sort( sortedFields, comp );
+          foreach ( string fld in sortedFields )
           {
-            listValues = new ArrayList();
-            mapFields[sField] = listValues;
+            string sField = fld.Trim();
+            string sValue = af.GetField( sField ).Trim();
+            // check for cover page sheet terminat
+            bool bBreak = false;
+            foreach ( string strTerminator in COVERPAGE_TERMINATORS )
+            {
+              if ( sValue.Equals( strTerminator ) )
+              {
+                bBreak = true;
+                break;
+              }
+            }
+            if ( bBreak )
+              break;
+
+            ArrayList listValues = (ArrayList)mapFields[sField];
+            if ( listValues == null )
+            {
+              listValues = new ArrayList();
+              mapFields[sField] = listValues;
+            }
+            listValues.Add( sValue );
           }
-          listValues.Add( sValue );
         }
       }
-      File.Delete( sTempFile );
+      finally
+      {
+        pdfReader.Close();
+        File.Delete( sTempFile );
+      }
     }
 
     /// <summary>
@@ -407,45 +414,51 @@ namespace com.welnotia.config
         bool bParseFirst, string sPassword )
     {
       org.pdfbox.pdmodel.PDDocument pdfDoc = org.pdfbox.pdmodel.PDDocument.load( sFile );
-      if ( pdfDoc.isEncrypted() && sPassword != null )
-        pdfDoc.decrypt( sPassword );
-
-      int nPages = pdfDoc.getNumberOfPages();
-      bool bTerminate = !bParseFirst;
-      if ( nPages > 0 )
+      try
       {
-        org.pdfbox.util.PDFTextStripper stripper = new org.pdfbox.util.PDFTextStripper();
-        bool bEnd = false;
-        for ( int nPage = 1; !bEnd && nPage <= nPages; nPage++ )
+        if ( pdfDoc.isEncrypted() && sPassword != null )
+          pdfDoc.decrypt( sPassword );
+
+        int nPages = pdfDoc.getNumberOfPages();
+        bool bTerminate = !bParseFirst;
+        if ( nPages > 0 )
         {
-          // first check for cover page sheet terminat
-          stripper.setStartPage( nPage );
-          stripper.setEndPage( nPage );
-          string text = stripper.getText( pdfDoc );
-
-          int nIndex;
-          foreach ( string strTerminator in COVERPAGE_TERMINATORS )
+          org.pdfbox.util.PDFTextStripper stripper = new org.pdfbox.util.PDFTextStripper();
+          bool bEnd = false;
+          for ( int nPage = 1; !bEnd && nPage <= nPages; nPage++ )
           {
-            nIndex = text.IndexOf( strTerminator );
-            if ( nIndex >= 0 )
+            // first check for cover page sheet terminat
+            stripper.setStartPage( nPage );
+            stripper.setEndPage( nPage );
+            string text = stripper.getText( pdfDoc );
+
+            int nIndex;
+            foreach ( string strTerminator in COVERPAGE_TERMINATORS )
             {
-              bEnd = true;
-              break;
+              nIndex = text.IndexOf( strTerminator );
+              if ( nIndex >= 0 )
+              {
+                bEnd = true;
+                break;
+              }
             }
-          }
 
-          // check for seperator field
-          string sText = ParseString( text, ':' );
-          if ( sText != null && sText.Length > 0 )
-          {
-            ExtractFields( sText, ref mapFields, true );
-          }
+            // check for seperator field
+            string sText = ParseString( text, ':' );
+            if ( sText != null && sText.Length > 0 )
+            {
+              ExtractFields( sText, ref mapFields, true );
+            }
         
-          if ( !bEnd )
-            bEnd = ! bTerminate;
+            if ( !bEnd )
+              bEnd = ! bTerminate;
+          }
         }
       }
-      pdfDoc.close();
+      finally
+      {
+        pdfDoc.close();
+      }
     }
 
     internal class AcroFieldComparer : IComparer

@@ -91,6 +91,7 @@ namespace com.welnotia.config
 				m_sPassword = EncryptDecryptPassword(m_sPassword, false);
 			m_sUsername = GetProperty(tblProxyProps, PROP_PROXYUSER, (string)null);
 			string sProxyUrl = GetProperty(tblProxyProps, PROP_PROXYURL, (string)null);
+			m_Uri = null;
 			if(sProxyUrl != null)
 			{
 				try

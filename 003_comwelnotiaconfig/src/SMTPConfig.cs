@@ -234,9 +234,9 @@ namespace com.welnotia.config
             m_bRelay = GetProperty(tblProperties, PROP_SMTP_RELAY, true);
             ParseFields(GetProperty(tblProperties, PROP_SMTP_DNS, null), m_listDNSServers);
             m_sSmartHost = GetProperty(tblProperties, PROP_SMTP_SMARTHOST, null);
-            // If absent, the smart host port defaults to 250, unlike the 25 used for the listener
-            // and inbound destination.
-            m_nSmartHostPort = GetProperty(tblProperties, PROP_SMTP_SMARTHOST_PORT, 250);
+            // If absent, the smart host port defaults to 25, like the listener and inbound
+            // destination.
+            m_nSmartHostPort = GetProperty(tblProperties, PROP_SMTP_SMARTHOST_PORT, 25);
             m_bSmartHost = GetProperty(tblProperties, PROP_SMTP_SMARTHOST_ENABLE, false);
             m_bConfidentialOnly = GetProperty(tblProperties, PROP_SMTP_DCXCONF, false);
             m_bSMTPLogging = GetProperty(tblProperties, PROP_SMTP_LOGGING, false);

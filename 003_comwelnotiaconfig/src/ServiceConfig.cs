@@ -1078,8 +1078,7 @@ namespace com.welnotia.config
 		///<summary>Remove a watch folder.</summary>
 		public bool RemoveWatch(int idxWatch)
 		{
-			// The index is checked only against the upper bound.
-			bool bRemoved = idxWatch < m_listWatches.Count;
+			bool bRemoved = idxWatch >= 0 && idxWatch < m_listWatches.Count;
 			if(bRemoved)
 			{
 				m_listWatches.RemoveAt(idxWatch);
@@ -1091,7 +1090,7 @@ namespace com.welnotia.config
 		///<summary>Update a watch folder.</summary>
 		public bool UpdateWatch(WatchConfig cfg, int idxWatch)
 		{
-			bool bUpdated = idxWatch < m_listWatches.Count;
+			bool bUpdated = idxWatch >= 0 && idxWatch < m_listWatches.Count;
 			if(bUpdated)
 			{
 				m_listWatches[idxWatch] = cfg;
@@ -1265,9 +1264,12 @@ namespace com.welnotia.config
 		{
 			System.Collections.CaseInsensitiveComparer csmp = new System.Collections.CaseInsensitiveComparer(); 
  
-			// BinarySearch gives correct results only on a sorted list, and nothing here sorts it.
+			// The list keeps the order the fields were given in, so it is searched in full.
 			// This does not mark the configuration modified.
-			if(m_listSubjectFields.BinarySearch(sField, csmp) < 0)
+			bool bFound = false;
+			foreach(string sSubject in m_listSubjectFields)
+				bFound = bFound || csmp.Compare(sSubject, sField) == 0;
+			if(!bFound)
 			{
 				m_listSubjectFields.Add(sField);
 			}

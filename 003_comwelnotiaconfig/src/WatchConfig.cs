@@ -179,13 +179,19 @@ namespace com.welnotia.config
                 }
                 // Existence is tested while impersonating, so a share visible only to that account
                 // counts as existing.
-                DirectoryInfo diInfo = new DirectoryInfo(m_sPath);
-                if (!(diInfo.Exists))
-                    retVal = Valid.PathNotExist;
-                if (m_sUsername != null && m_sPassword != null && 
-                    m_sUsername.Length > 0 && m_sPassword.Length > 0)
+                try
                 {
-                    iUser.EndImpersonate();
+                    DirectoryInfo diInfo = new DirectoryInfo(m_sPath);
+                    if (!(diInfo.Exists))
+                        retVal = Valid.PathNotExist;
+                }
+                finally
+                {
+                    if (m_sUsername != null && m_sPassword != null && 
+                        m_sUsername.Length > 0 && m_sPassword.Length > 0)
+                    {
+                        iUser.EndImpersonate();
+                    }
                 }
                 // A missing path ends validation here, and the filter and URL checks are skipped.
                 if (retVal != Valid.PathNotExist)

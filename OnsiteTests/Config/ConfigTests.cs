@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Xml;
 using com.welnotia.config;
 using LumiSoft.Net;
@@ -84,6 +85,8 @@ namespace OnsiteTests.Config
 			Assert.Equal(sLogDir, cfg.ServiceConf.PathLog);
 			Assert.Equal(2626, cfg.SMTPConf.Port);
 			Assert.Equal(SMTPOptionTLS.required, cfg.SMTPConf.StartTLS);
+			// never set, the smart host port is the SMTP port
+			Assert.Equal(25, cfg.SMTPConf.SmartHostPort);
 			Assert.True(cfg.ProxyConf.Enabled);
 			Assert.Equal(new Uri("http://127.0.0.1:3128/"), cfg.ProxyConf.Address);
 			Assert.Single(cfg.ServiceConf.Watches);
@@ -116,6 +119,15 @@ namespace OnsiteTests.Config
 		}
 
 		[Fact]
+		public void MalformedConfigFileCanBeSavedOver()
+		{
+			File.WriteAllText(Path.Combine(m_sDir, "OnsiteConfig.xml"), "<OnsiteConfig><Property");
+			OnsiteConfig cfg = NewConfig(m_sDir);
+			cfg.ServiceConf.SMTPHost = "127.0.0.1";
+			Assert.True(cfg.SaveConfig());
+		}
+
+		[Fact]
 		public void ValidateWatchReportsEachFault()
 		{
 			WatchConfig watch = new WatchConfig();
@@ -132,6 +144,14 @@ namespace OnsiteTests.Config
 
 			watch.Path = Path.Combine(m_sDir, "missing");
 			Assert.Equal(WatchConfig.Valid.PathNotExist, watch.ValidateWatch());
+		}
+
+		[Fact]
+		public void IPFilterMatchesItsOwnHost()
+		{
+			IPAddress host = IPAddress.Parse("192.0.2.10");
+			Assert.True(new IPRange(host).InRange(host));
+			Assert.True(new IPRange(host, 32).InRange(host));
 		}
 	}
 }
