@@ -24,18 +24,13 @@ namespace OnsiteTests.PCL
 			return tblPairs;
 		}
 
-		[Fact]
-		public void ParsePclCoverPageGivesNameValuePairs()
+		private static Hashtable ParsePage(string sPage)
 		{
 			string sFile = Path.GetTempFileName();
 			try
 			{
-				File.WriteAllBytes(sFile, Encoding.ASCII.GetBytes(COVER_PAGE));
-				Hashtable tblPairs = ToPairs(new PCLParser.Parse().getValuePairs(sFile));
-
-				Assert.Equal("2", tblPairs["FieldCount"]);
-				Assert.Equal("John Smith", tblPairs["Name"]);
-				Assert.Equal("jsmith@example.com", tblPairs["Recipient"]);
+				File.WriteAllBytes(sFile, Encoding.ASCII.GetBytes(sPage));
+				return ToPairs(new PCLParser.Parse().getValuePairs(sFile));
 			}
 			finally
 			{
@@ -44,23 +39,24 @@ namespace OnsiteTests.PCL
 		}
 
 		[Fact]
+		public void ParsePclCoverPageGivesNameValuePairs()
+		{
+			Hashtable tblPairs = ParsePage(COVER_PAGE);
+
+			Assert.Equal("2", tblPairs["FieldCount"]);
+			Assert.Equal("John Smith", tblPairs["Name"]);
+			Assert.Equal("jsmith@example.com", tblPairs["Recipient"]);
+		}
+
+		[Fact]
 		public void RasterRowPayloadIsSkippedNotReadAsPageBreak()
 		{
 			// A compressed raster row ("2m" combined before the count) whose payload holds a form feed byte.
 			string sPage = COVER_PAGE.Replace("\x1b*p100x300Y", "\x1b*r1A\x1b*b2m3W\x01\f\x02\x1b*rB\x1b*p100x300Y");
-			string sFile = Path.GetTempFileName();
-			try
-			{
-				File.WriteAllBytes(sFile, Encoding.ASCII.GetBytes(sPage));
-				Hashtable tblPairs = ToPairs(new PCLParser.Parse().getValuePairs(sFile));
+			Hashtable tblPairs = ParsePage(sPage);
 
-				Assert.Equal("John Smith", tblPairs["Name"]);
-				Assert.Equal("jsmith@example.com", tblPairs["Recipient"]);
-			}
-			finally
-			{
-				File.Delete(sFile);
-			}
+			Assert.Equal("John Smith", tblPairs["Name"]);
+			Assert.Equal("jsmith@example.com", tblPairs["Recipient"]);
 		}
 
 		[Fact]
