@@ -281,8 +281,8 @@ namespace com.welnotia.ixmefen.OnsiteController
 				}
 				if (m_txtSmtpHost.Modified)
 					m_onsiteConfig.ServiceConf.SMTPHost = m_txtSmtpHost.Text;
-				// The text is parsed rather than Value being used. A non-numeric entry that passes
-				// IsValidate would throw FormatException here.
+				// The text is parsed rather than Value being used; IsValidate has refused text that
+				// is no number.
 				if (m_txtSmtpHostPort.Modified)
 					m_onsiteConfig.ServiceConf.SMTPPort = Int32.Parse(m_txtSmtpHostPort.Text);
 				if (m_txtEmailAll.Modified)

@@ -75,6 +75,12 @@ namespace com.welnotia.ixmefen.OnsiteController
                 ctrlFocus = m_txtEmailAll;
                 tab = m_TabError;
             }
+            else if (m_txtSmtpHostPort.Value == Int32.MinValue)
+            {
+                sMsg = "Please enter the SMTP port as a number";
+                ctrlFocus = m_txtSmtpHostPort;
+                tab = m_TabError;
+            }
             else if (m_txtMsgFolder.Text.Length == 0)
             {
                 sMsg = "Invalid SMTP Folder";

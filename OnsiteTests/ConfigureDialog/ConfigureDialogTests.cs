@@ -191,6 +191,19 @@ namespace OnsiteTests.ConfigureDialog
 		}
 
 		[Fact]
+		public void SmtpPortThatIsNoNumberIsRefused()
+		{
+			using (DialogDriver driver = Open())
+			{
+				// pasted text passes the box's key filter
+				driver.Type("m_txtSmtpHostPort", "25a");
+				driver.Click("m_btnOK");
+				Assert.Equal(DialogResult.None, driver.Dialog.DialogResult);
+				Assert.Equal("Please enter the SMTP port as a number", driver.Messages[0]);
+			}
+		}
+
+		[Fact]
 		public void GeneralReportingAndWatchSettingsAreSavedAndTestMailArrives()
 		{
 			using (SmtpSink sink = new SmtpSink())
