@@ -37,6 +37,7 @@ namespace OnsiteTests.Controller
 		private ArrayList m_dialogForms = new ArrayList();
 		private string m_sFolder;
 		private object m_oldImagePath;
+		private bool m_bServiceKeySet;
 
 		public ControllerTests()
 		{
@@ -69,10 +70,13 @@ namespace OnsiteTests.Controller
 				key.DeleteValue("ConfigFile", false);
 			Registry.LocalMachine.DeleteSubKeyTree(PD_KEY, false);
 			// an installed service's entry is put back
-			if (m_oldImagePath == null)
-				Registry.LocalMachine.DeleteSubKeyTree(SERVICE_KEY, false);
-			else using (RegistryKey key = Registry.LocalMachine.CreateSubKey(SERVICE_KEY))
-				key.SetValue("ImagePath", m_oldImagePath);
+			if (m_bServiceKeySet)
+			{
+				if (m_oldImagePath == null)
+					Registry.LocalMachine.DeleteSubKeyTree(SERVICE_KEY, false);
+				else using (RegistryKey key = Registry.LocalMachine.CreateSubKey(SERVICE_KEY))
+					key.SetValue("ImagePath", m_oldImagePath);
+			}
 			Directory.Delete(m_sDir, true);
 		}
 
@@ -407,6 +411,7 @@ namespace OnsiteTests.Controller
 			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(SERVICE_KEY))
 			{
 				m_oldImagePath = key.GetValue("ImagePath");
+				m_bServiceKeySet = true;
 				key.SetValue("ImagePath", "\"" + Path.Combine(m_sDir, "ixmefen-onsite.exe") + "\"");
 			}
 			// Print Distributor 3 is registered: its executable and config.xml with one virtual printer.
