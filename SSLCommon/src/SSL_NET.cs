@@ -504,7 +504,7 @@ namespace SSL.Server {
 			String description;
 			Int32 code;
 			if ((status <= 0)) {
-				if ((status != 0)) {
+				if ((status != NativeMethods.SEC_E_OK)) {
 					// Rebases an error onto the first SEC_E code, so that code maps to 0 and the
 					// next ones count up. For example, status -2146893048 gives 8
 					// (SEC_E_INVALID_TOKEN). Codes 18 to 22 have no case and fall to "Unknown".
@@ -585,7 +585,7 @@ namespace SSL.Server {
 				// Rebases an informational status onto SEC_I_CONTINUE_NEEDED, so 590610 maps to 0
 				// and 590613 maps to 3 (SEC_I_LOCAL_LOGON). Any other positive value is reported
 				// as unknown.
-				code = (status - 590610);
+				code = (status - NativeMethods.SEC_I_CONTINUE_NEEDED);
 				switch (code) {
 					case 0:
 						description = "SEC_I_CONTINUE_NEEDED: The function completed successfully, but must be called";
