@@ -109,7 +109,7 @@ namespace std
 	/// <summary>
 	/// The server's map of client IDs to their contexts (a C++ std::map): nothing in the shell fills it.
 	/// </summary>
-	internal struct bq
+	internal struct map
 	{
 	}
 }

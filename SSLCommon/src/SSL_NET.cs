@@ -460,7 +460,7 @@ namespace SSL.Server {
 		
 		private unsafe HINSTANCE__* m_hSecurity;
 		
-		private unsafe std.bq* m_pID2Clients;
+		private unsafe std.map* m_pID2Clients;
 		
 		private bool m_bAskClientForAuth;
 		
