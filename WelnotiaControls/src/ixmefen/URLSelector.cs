@@ -131,10 +131,10 @@ namespace com.welnotia.ixmefen
 		{
 			get 
 			{
-				string[] array = new string[cmbHost.Items.Count];
+				string[] aHosts = new string[cmbHost.Items.Count];
 				// Items are copied as objects, so this expects every entry to be a string.
-				cmbHost.Items.CopyTo(array, 0);
-				return array; 
+				cmbHost.Items.CopyTo(aHosts, 0);
+				return aHosts; 
 			}
 			set 
 			{
