@@ -196,7 +196,7 @@ namespace com.welnotia.ixmefen
 			if (bUseInfiniteTimer)
 			{
 				// Must disable timeout. Seems to be a problem with serialization of large SOAP data sets
-				((IXMEFENService) WebService).Timeout = -1;
+				m_WebService.Timeout = System.Threading.Timeout.Infinite;
 			}
 
 			string sRet;
@@ -209,24 +209,24 @@ namespace com.welnotia.ixmefen
 				// for the retry.
 				if (arrRecipients == null)
 				{
-					sRet = ((IXMEFENService) WebService).sendPackageEx2(User, Password, EncodedPassword,
+					sRet = m_WebService.sendPackageEx2(User, Password, EncodedPassword,
 						package.ReplyTo, arrPaperOutAccount, package.Subject, bSubjectMeta, package.MessageBody, arrWSAttachments, settings, package.Authenticate, package.Sign);
 				}
 				else
 				{
-					sRet = ((IXMEFENService) WebService).sendPackageEx2(User,Password,EncodedPassword,
+					sRet = m_WebService.sendPackageEx2(User,Password,EncodedPassword,
 						package.ReplyTo, arrRecipients, package.Subject, bSubjectMeta, package.MessageBody, arrWSAttachments, settings, package.Authenticate, package.Sign);
 				}
 				if(KnownTempError(sRet,true))
 				{
 					if (arrRecipients == null)
 					{
-						sRet = ((IXMEFENService) WebService).sendPackageEx2(User, Password, EncodedPassword,
+						sRet = m_WebService.sendPackageEx2(User, Password, EncodedPassword,
 							package.ReplyTo, arrPaperOutAccount, package.Subject, bSubjectMeta, package.MessageBody, arrWSAttachments, settings, package.Authenticate, package.Sign);
 					}
 					else
 					{
-						sRet = ((IXMEFENService) WebService).sendPackageEx2(User,Password,EncodedPassword,
+						sRet = m_WebService.sendPackageEx2(User,Password,EncodedPassword,
 							package.ReplyTo, arrRecipients, package.Subject, bSubjectMeta, package.MessageBody, arrWSAttachments, settings, package.Authenticate, package.Sign);
 					}
 				}
@@ -235,24 +235,24 @@ namespace com.welnotia.ixmefen
 			{
 				if (arrRecipients == null)
 				{
-					sRet = ((IXMEFENService) WebService).sendPackageEx3(User, Password, EncodedPassword,
+					sRet = m_WebService.sendPackageEx3(User, Password, EncodedPassword,
 						package.ReplyTo, arrPaperOutAccount, package.Subject, bSubjectMeta, package.MessageBody, arrWSAttachments, settings, package.Authenticate, package.Sign, package.ApplicationDate.ToUniversalTime());
 				}
 				else
 				{
-					sRet = ((IXMEFENService) WebService).sendPackageEx3(User, Password, EncodedPassword,
+					sRet = m_WebService.sendPackageEx3(User, Password, EncodedPassword,
 						package.ReplyTo, arrRecipients, package.Subject, bSubjectMeta, package.MessageBody, arrWSAttachments, settings, package.Authenticate, package.Sign, package.ApplicationDate.ToUniversalTime());
 				}
 				if(KnownTempError(sRet,true))
 				{
 					if (arrRecipients == null)
 					{
-						sRet = ((IXMEFENService) WebService).sendPackageEx3(User, Password, EncodedPassword,
+						sRet = m_WebService.sendPackageEx3(User, Password, EncodedPassword,
 							package.ReplyTo, arrPaperOutAccount, package.Subject, bSubjectMeta, package.MessageBody, arrWSAttachments, settings, package.Authenticate, package.Sign, package.ApplicationDate.ToUniversalTime());
 					}
 					else
 					{
-						sRet = ((IXMEFENService) WebService).sendPackageEx3(User, Password, EncodedPassword,
+						sRet = m_WebService.sendPackageEx3(User, Password, EncodedPassword,
 							package.ReplyTo, arrRecipients, package.Subject, bSubjectMeta, package.MessageBody, arrWSAttachments, settings, package.Authenticate, package.Sign, package.ApplicationDate.ToUniversalTime());
 					}
 				}
