@@ -200,8 +200,7 @@ namespace com.welnotia.ixmefen
             	// recipient check below passes even with no recipients.
             	if (m_cfg.ServiceConf.IXMEFENPaperOutAccount != null && m_cfg.ServiceConf.IXMEFENPaperOutAccount.Length >0)
             	{
-            	    string sPaperOut = m_cfg.ServiceConf.IXMEFENPaperOutAccount;
-            	    AddPaperOutAccount(sPaperOut);
+            	    AddPaperOutAccount(m_cfg.ServiceConf.IXMEFENPaperOutAccount);
             	}
             	
                 if(bRecipientFound)
