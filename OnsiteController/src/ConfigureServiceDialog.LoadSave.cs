@@ -78,7 +78,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 				m_txtSiteName.Text = m_onsiteConfig.ServiceConf.SiteName;
 				m_txtSiteAddress.Text = m_onsiteConfig.ServiceConf.SiteAddress;
 				m_txtFile.Text = m_onsiteConfig.ServiceConf.FileAllFields;
-				m_spinError.Value = (decimal)m_onsiteConfig.ServiceConf.ConnectionErrorMinutes;
+				m_spinError.Value = m_onsiteConfig.ServiceConf.ConnectionErrorMinutes;
 				if (m_onsiteConfig.ServiceConf.RequiresConnectionConfig)
 				{
 					tabControl1.SelectedTab = m_TabConnection;
@@ -108,8 +108,8 @@ namespace com.welnotia.ixmefen.OnsiteController
 					m_timeUnits = TimeUnits.Minutes;
 					// Minimum and Maximum are set before Value because NumericUpDown throws
 					// ArgumentOutOfRangeException when Value lies outside the current range.
-					m_spinWatch.Minimum = (decimal)MIN_MINUTES;
-					m_spinWatch.Maximum = (decimal)MAX_MINUTES;
+					m_spinWatch.Minimum = MIN_MINUTES;
+					m_spinWatch.Maximum = MAX_MINUTES;
 
 					m_spinWatch.Value = (decimal)ts.TotalMinutes;
 					m_radMinutes.Checked = true;
@@ -117,8 +117,8 @@ namespace com.welnotia.ixmefen.OnsiteController
 				else
 				{
 					m_timeUnits = TimeUnits.Seconds;
-					m_spinWatch.Minimum = (decimal)MIN_SECONDS;
-					m_spinWatch.Maximum = (decimal)MAX_SECONDS;
+					m_spinWatch.Minimum = MIN_SECONDS;
+					m_spinWatch.Maximum = MAX_SECONDS;
 			
 					m_spinWatch.Value = (decimal)ts.TotalSeconds;
 					m_radSeconds.Checked = true;
@@ -150,8 +150,8 @@ namespace com.welnotia.ixmefen.OnsiteController
 				
 				m_cbStatusCleanup.Checked = m_onsiteConfig.ServiceConf.StatusReportsClean;
 				m_sPdfPass = m_onsiteConfig.ServiceConf.PdfPassword;
-				m_spinStatusDelete.Value = (decimal)m_onsiteConfig.ServiceConf.DeleteStatusAfterDays;
-				m_spinLogDelete.Value = (decimal)m_onsiteConfig.ServiceConf.DeleteLogsAfterDays;
+				m_spinStatusDelete.Value = m_onsiteConfig.ServiceConf.DeleteStatusAfterDays;
+				m_spinLogDelete.Value = m_onsiteConfig.ServiceConf.DeleteLogsAfterDays;
 				m_cbCombinePCL.Checked = m_onsiteConfig.ServiceConf.CombinePCLs;
 				m_cbAttachTrigger.Checked = m_onsiteConfig.ServiceConf.AttachTrigger;
 				m_pdfOptions.Set(m_onsiteConfig.ServiceConf);
@@ -219,7 +219,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 				}
 				// The stored values are loaded in any case, as m_btnOK_Click writes them back.
 				m_cbRecoverDequeue.Checked = m_onsiteConfig.ServiceConf.NoQueueOnError;
-				m_spinRecoverMaxErrors.Value = (decimal)m_onsiteConfig.ServiceConf.MaxUnexpectedSendErrors;
+				m_spinRecoverMaxErrors.Value = m_onsiteConfig.ServiceConf.MaxUnexpectedSendErrors;
 
 
 				string[] omitFields = m_onsiteConfig.ServiceConf.OmitErrorFields;
@@ -326,7 +326,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 				if (m_txtFile.Modified)
 					m_onsiteConfig.ServiceConf.FileAllFields = m_txtFile.Text;
 
-				if ((decimal)m_onsiteConfig.ServiceConf.ConnectionErrorMinutes != m_spinError.Value)
+				if (m_onsiteConfig.ServiceConf.ConnectionErrorMinutes != m_spinError.Value)
 					m_onsiteConfig.ServiceConf.ConnectionErrorMinutes  = (int)m_spinError.Value;
 				if (m_txtReports.Modified)
 					m_onsiteConfig.ServiceConf.PathStatus = m_txtReports.Text;

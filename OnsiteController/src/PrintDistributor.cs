@@ -126,7 +126,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 			{
 				bool bExists = false;
 				PrinterToWatch[] arrPtW;
-				XmlDocument xmlDoc = LoadConfig(m_sCfgPath, out arrPtW);;
+				XmlDocument xmlDoc = LoadConfig(m_sCfgPath, out arrPtW);
 				
 				// check that the locall printer doesn't already exist
 				foreach(PrinterToWatch ptw in arrPtW)
