@@ -97,11 +97,11 @@ namespace com.welnotia.ixmefen.OnsiteController
 		{
 			Cursor selectCursor = this.Cursor;
 			this.Cursor = Cursors.WaitCursor;
-			string sUser = m_onsiteConfig.ServiceConf.IXMEFENPassword;
+			string sPassword = m_onsiteConfig.ServiceConf.IXMEFENPassword;
 			// if the user relies on a password from the SMTP plug in, we need to use the hash from ths UI.
 			if (m_txtPassword.Modified )
 			{
-				sUser = m_onsiteConfig.ServiceConf.ToPasswordHash(m_txtPassword.Text);
+				sPassword = m_onsiteConfig.ServiceConf.ToPasswordHash(m_txtPassword.Text);
 			}
 			string sRespond = null;
 			try
@@ -113,8 +113,8 @@ namespace com.welnotia.ixmefen.OnsiteController
 				if (sRespond == null)
 				{
 					// test validity of user
-					string sValid = service.isRegisteredUser(m_txtUser.Text, sUser, true, m_txtUser.Text);
-					if ( !sValid.StartsWith("YES"))
+					string sValid = service.isRegisteredUser(m_txtUser.Text, sPassword, true, m_txtUser.Text);
+					if ( !sValid.StartsWith(Constants.WS_RESULT_YES))
 					{
 						sRespond = "Invalid webservice user\n" + sValid;
 					}
@@ -381,7 +381,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 			if ( m_cbRecoverDequeue.Checked )
 			{
 				MessageBox.Show(this, "If an unexpected error occures twice when sending a package it will not be queued for sending. You will recieve a notification when this occures." +
-					"\n The package may still exist in the pending directory and should be deleted by the administrator","Service Configuration",MessageBoxButtons.OK,MessageBoxIcon.Error);
+					"\n The package may still exist in the pending directory and should be deleted by the administrator",MSG_TITLE,MessageBoxButtons.OK,MessageBoxIcon.Error);
 
 			}
 

@@ -264,8 +264,8 @@ namespace com.welnotia.ixmefen.OnsiteController
                     sWarn.Append('\n');
                     sWarn.Append("This means that SDXOnsite may not be able to connect to it's webservice\n");
                     sWarn.Append("click Yes to ignore this warning and save your settings regardless.");
-                    Warning sCheck = new Warning(sWarn.ToString(), urlSelector, m_TabConnection);
-                    ignore.Insert(0, sCheck);
+                    Warning connWarning = new Warning(sWarn.ToString(), urlSelector, m_TabConnection);
+                    ignore.Insert(0, connWarning);
                 }
             }
 
@@ -300,7 +300,7 @@ namespace com.welnotia.ixmefen.OnsiteController
                 }
                 else
                 {
-                    MessageBox.Show(this, sMsg, "Service Configuration", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    MessageBox.Show(this, sMsg, MSG_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     if (tab != null)
                     {
                         tabControl1.SelectedTab = tab;

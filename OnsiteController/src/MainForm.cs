@@ -2523,7 +2523,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 		/// </summary>
 		private void OnSaveToWatchChanged(object sender, System.EventArgs e)
 		{
-			m_cfg.SMTPConf.SaveToWatch = (string)m_cmbSaveToWatch.Text;
+			m_cfg.SMTPConf.SaveToWatch = m_cmbSaveToWatch.Text;
 		}
 
 		private void SMTPConfigChanged()
@@ -2667,9 +2667,9 @@ namespace com.welnotia.ixmefen.OnsiteController
                             {
                                 try
                                 {
-                                    IPHostEntry irapDnsHost = Dns.GetHostEntry( m_cfg.SMTPConf.SmartHost );
+                                    IPHostEntry smartHostEntry = Dns.GetHostEntry( m_cfg.SMTPConf.SmartHost );
 
-                                    if ( string.Compare( irapDnsHost.HostName, Dns.GetHostName(), true ) == 0 )
+                                    if ( string.Compare( smartHostEntry.HostName, Dns.GetHostName(), true ) == 0 )
                                     {
                                         sMsg = "You cannot relay to the same host you are intercepting";
                                         invalidCtrl = m_txtSmartHostPort;
