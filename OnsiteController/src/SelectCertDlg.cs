@@ -212,9 +212,9 @@ namespace com.welnotia.ixmefen.OnsiteController
 				m_cmbCerts.Items.Add("");
 				m_txtThumbPrint.Text = "";
 
-				X509Certificate[] arr = null;
-				m_pfx.EnumCerts(out arr);
-				foreach(X509Certificate cert in arr)
+				X509Certificate[] certs = null;
+				m_pfx.EnumCerts(out certs);
+				foreach(X509Certificate cert in certs)
 				{
 					m_cmbCerts.Items.Add(cert.Subject);
 					if(CompareByteArrays(cert.GetCertHash(), m_arrThumbPrint) == true)
@@ -311,13 +311,13 @@ namespace com.welnotia.ixmefen.OnsiteController
 			int index = m_cmbCerts.SelectedIndex - 1;
 			if((index >= 0) && (m_pfx != null))
 			{
-				X509Certificate[] arr = null;
-				m_pfx.EnumCerts(out arr);
+				X509Certificate[] certs = null;
+				m_pfx.EnumCerts(out certs);
 				
-				if(index < arr.Length)
+				if(index < certs.Length)
 				{
-					m_txtThumbPrint.Text	= Utility.BytesToString(arr[index].GetCertHash());
-					m_txtCertExpiry.Text	= arr[index].GetExpirationDateString();
+					m_txtThumbPrint.Text	= Utility.BytesToString(certs[index].GetCertHash());
+					m_txtCertExpiry.Text	= certs[index].GetExpirationDateString();
 					m_bModified			= true;
 				}
 				else
@@ -347,11 +347,11 @@ namespace com.welnotia.ixmefen.OnsiteController
 					// IsValid required a non-empty thumbprint, which SelectedCertChanged fills
 					// only for an in-range entry past the blank one, so index is within the array.
 					int index = m_cmbCerts.SelectedIndex - 1;
-					X509Certificate[] arr = null;
-					m_pfx.EnumCerts(out arr);
+					X509Certificate[] certs = null;
+					m_pfx.EnumCerts(out certs);
 				
 					m_sCertFile		= m_txtCertFile.Text;
-					m_arrThumbPrint	= arr[index].GetCertHash();
+					m_arrThumbPrint	= certs[index].GetCertHash();
 
 					DialogResult = DialogResult.OK;
 				}
