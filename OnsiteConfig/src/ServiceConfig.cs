@@ -1135,7 +1135,7 @@ namespace com.welnotia.config
 			get{return m_PaperOutAccount;}
 		}
 		//IXMEFENInfiniteTimeout
-		public  bool ÙseInfiniteTimeout
+		public  bool UseInfiniteTimeout
 		{
 			get{return m_bUseInfiniteTimeout;}
 			set{ if(m_bUseInfiniteTimeout != value){m_bUseInfiniteTimeout = value; Modified = true;} }

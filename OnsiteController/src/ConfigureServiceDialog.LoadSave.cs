@@ -146,7 +146,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 
 				m_cbReportsEnabled.Checked = m_onsiteConfig.ServiceConf.EnablePackageReports;
 				m_chkEnableEnhancedStatus.Checked = m_onsiteConfig.ServiceConf.EnableEnhancedStatus;
-				m_chkUseInfiniteTimeout.Checked = m_onsiteConfig.ServiceConf.ÙseInfiniteTimeout;
+				m_chkUseInfiniteTimeout.Checked = m_onsiteConfig.ServiceConf.UseInfiniteTimeout;
 				
 				m_cbStatusCleanup.Checked = m_onsiteConfig.ServiceConf.StatusReportsClean;
 				m_sPdfPass = m_onsiteConfig.ServiceConf.PdfPassword;
@@ -385,7 +385,7 @@ namespace com.welnotia.ixmefen.OnsiteController
 				m_onsiteConfig.ServiceConf.EnablePackageReports = m_cbReportsEnabled.Checked;
 				m_onsiteConfig.ServiceConf.StatusReportsClean = m_cbStatusCleanup.Checked;
 				m_onsiteConfig.ServiceConf.EnableEnhancedStatus = m_chkEnableEnhancedStatus.Checked;
-				m_onsiteConfig.ServiceConf.ÙseInfiniteTimeout = m_chkUseInfiniteTimeout.Checked;
+				m_onsiteConfig.ServiceConf.UseInfiniteTimeout = m_chkUseInfiniteTimeout.Checked;
 
 				// PdfPassword is set here and then set again from m_pdfOptions further down, so
 				// the later assignment is the one that remains.

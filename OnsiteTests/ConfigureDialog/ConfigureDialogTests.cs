@@ -240,7 +240,7 @@ namespace OnsiteTests.ConfigureDialog
 			ServiceConfig conf = cfg.ServiceConf;
 			Assert.Equal("Branch 7", conf.SiteName);
 			Assert.Equal(20, conf.DeleteLogsAfterDays);
-			Assert.True(conf.ÙseInfiniteTimeout);
+			Assert.True(conf.UseInfiniteTimeout);
 			Assert.Equal("127.0.0.1", conf.SMTPHost);
 			Assert.Equal("admin@example.com", conf.AdminEmail);
 			Assert.True(conf.EnablePackageReports && conf.EnableEnhancedStatus);

@@ -1729,7 +1729,7 @@ namespace com.welnotia.ixmefen
 								}
 								if(res != SendPackageResult.AttachmentError)
 								{
-                                    bool useInfiniteTimeout = m_config.ServiceConf.ÙseInfiniteTimeout;
+                                    bool useInfiniteTimeout = m_config.ServiceConf.UseInfiniteTimeout;
 									string sSendResult = ixmefenService.SendPackage(
 										package,arrRecipients,true,attachments,null,
 										arrPaperOutRecipients, useInfiniteTimeout);
