@@ -128,8 +128,7 @@ namespace com.welnotia.config
 			sb.Append(".");
 			sb.Append(lValue & 0x000000FF);
 
-			IPAddress mask = IPAddress.Parse(sb.ToString());
-			return mask;
+			return IPAddress.Parse(sb.ToString());
 		}
 
 		private static long GetLong(IPAddress addr)

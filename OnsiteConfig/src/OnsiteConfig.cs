@@ -123,9 +123,7 @@ namespace com.welnotia.config
                                                 
                         if ((ConfigPath != null) && (File.Exists(ConfigPath)))                             
                         {                            
-                              string file = ConfigPath;
-
-							    m_bLoaded = LoadConfig(file);
+                              m_bLoaded = LoadConfig(ConfigPath);
                        
                         }
                         else
