@@ -271,11 +271,11 @@ namespace com.welnotia.config
             set { m_sSDXUser = value; }
         }
 
-        public static string FromType(FieldFilterType when)
+        public static string FromType(FieldFilterType type)
         {
             // The enum value is used as a direct index into ARR_TYPES, so the enum order must
             // match the array. A value outside 0..6 throws IndexOutOfRangeException.
-            return ARR_TYPES[(int)when];
+            return ARR_TYPES[(int)type];
         }
 
         public static FieldFilterType ToType(string sType)
