@@ -86,11 +86,11 @@ namespace com.welnotia.config
 		{
 			m_bEnabled = GetProperty(tblProxyProps, PROP_PROXY, false);
 
-			m_sPassword = GetProperty(tblProxyProps, PROP_PROXYPASS, (string)null);
+			m_sPassword = GetProperty(tblProxyProps, PROP_PROXYPASS, null);
 			if(m_sPassword != null)
 				m_sPassword = EncryptDecryptPassword(m_sPassword, false);
-			m_sUsername = GetProperty(tblProxyProps, PROP_PROXYUSER, (string)null);
-			string sProxyUrl = GetProperty(tblProxyProps, PROP_PROXYURL, (string)null);
+			m_sUsername = GetProperty(tblProxyProps, PROP_PROXYUSER, null);
+			string sProxyUrl = GetProperty(tblProxyProps, PROP_PROXYURL, null);
 			m_Uri = null;
 			if(sProxyUrl != null)
 			{

@@ -476,19 +476,19 @@ namespace com.welnotia.config
 				cfgWatch.Filter = (string)tblElemVals[PROP_FILTER];
 				cfgWatch.Username = (string)tblElemVals[PROP_WATCH_USER];
 				cfgWatch.Password = sPass;
-				cfgWatch.AlternateUrl = GetProperty(tblElemVals, PROP_WATCH_URL, (string)null);
-				cfgWatch.FilterField = GetProperty(tblElemVals, PROP_WATCH_FILTER_FIELD, (string)null);
-				cfgWatch.FilterFieldValue = GetProperty(tblElemVals, PROP_WATCH_FILTER_VALUE, (string)null);
+				cfgWatch.AlternateUrl = GetProperty(tblElemVals, PROP_WATCH_URL, null);
+				cfgWatch.FilterField = GetProperty(tblElemVals, PROP_WATCH_FILTER_FIELD, null);
+				cfgWatch.FilterFieldValue = GetProperty(tblElemVals, PROP_WATCH_FILTER_VALUE, null);
 				cfgWatch.SendEnhanced = GetProperty(tblElemVals, PROP_WATCH_ENHANCED, false);
-				cfgWatch.SDXUser = GetProperty(tblElemVals, PROP_WATCH_SDXUSER, (string)null);
-				string sTmp = GetProperty(tblElemVals, PROP_WATCH_FILTER_TYPE, (string)null);
+				cfgWatch.SDXUser = GetProperty(tblElemVals, PROP_WATCH_SDXUSER, null);
+				string sTmp = GetProperty(tblElemVals, PROP_WATCH_FILTER_TYPE, null);
 				// FilterType is converted only when present and non-empty, so an absent value
 				// leaves the WatchConfig default in place.
 				if(sTmp != null && sTmp.Length > 0)
 				{
 					cfgWatch.FilterType = WatchConfig.ToType(sTmp);
 				}
-				cfgWatch.FilterFolder = GetProperty(tblElemVals, PROP_WATCH_FILTER_FOLDER, (string)null);
+				cfgWatch.FilterFolder = GetProperty(tblElemVals, PROP_WATCH_FILTER_FOLDER, null);
 				m_listWatches.Add(cfgWatch);
 			}
 
@@ -515,7 +515,7 @@ namespace com.welnotia.config
 				}
 				// When no PCLParser element exists, the parser option and symbol sets keep their
 				// previous values rather than being reset.
-				m_sPCLSymSets = GetProperty(tblPCLVals, PROP_PARSER_SYMSETS, (string)null);
+				m_sPCLSymSets = GetProperty(tblPCLVals, PROP_PARSER_SYMSETS, null);
 			}
 
 			//Generic XML Parser
@@ -531,8 +531,8 @@ namespace com.welnotia.config
 					{
 						Hashtable tbl = new Hashtable();
 						ImportProperties(tbl, (XmlElement)elemXPath);
-						string sXPath = GetProperty(tbl, PROP_XPATH, (string)null);
-						string sName = GetProperty(tbl, PROP_XPATH_NAME, (string)null);
+						string sXPath = GetProperty(tbl, PROP_XPATH, null);
+						string sName = GetProperty(tbl, PROP_XPATH_NAME, null);
 						if(sXPath != null && sName != null)
 						{
 							m_listXPaths.Add(new XPathField(sXPath, sName));
@@ -582,8 +582,8 @@ namespace com.welnotia.config
 				//PrintToPDF
 				m_bAutoPrintPCLPDF = GetProperty(tblAutoPrintVals, PROP_PRINTER_PCLANDPDF, false);
 				m_bAutoPrintTiffs = GetProperty(tblAutoPrintVals, PROP_PRINTER_TIFFS, false);
-				m_sAutoPrintLetterDir = GetProperty(tblAutoPrintVals, PROP_PRINTERLETTER_DIR, (string)null);
-				m_sAutoPrintLegalDir = GetProperty(tblAutoPrintVals, PROP_PRINTERLEGAL_DIR, (string)null);
+				m_sAutoPrintLetterDir = GetProperty(tblAutoPrintVals, PROP_PRINTERLETTER_DIR, null);
+				m_sAutoPrintLegalDir = GetProperty(tblAutoPrintVals, PROP_PRINTERLEGAL_DIR, null);
 			}
 
 			//PDF Parse Options
@@ -597,7 +597,7 @@ namespace com.welnotia.config
 					ImportProperties(tblPDFVals, elemPDFParser);
 					// The stored password is decrypted here and encrypted again on save, so the
 					// field always holds the plain value in memory.
-					m_sPdfPassword = EncryptDecryptPassword(GetProperty(tblPDFVals, PROP_PDF_PASSWORD, (string)null), false);
+					m_sPdfPassword = EncryptDecryptPassword(GetProperty(tblPDFVals, PROP_PDF_PASSWORD, null), false);
 					m_bPDFFirstPage = GetProperty(tblPDFVals, PROP_PDF_FIRSTPAGE, true);
 					m_pdfOption = (ParserProxy.PdfOption)GetProperty(tblPDFVals, PROP_PDF_OPTION, (int)ParserProxy.PdfOption.DEFAULT_OPTIONS);
 				}
@@ -889,12 +889,12 @@ namespace com.welnotia.config
 				m_nDeleteStatusDays = GetProperty(tblProperties, PROP_STATUS_CLEANUPDAYS, 30);
 				m_nDeleteLogDays = GetProperty(tblProperties, PROP_LOG_CLEANUPDAYS, 7);
 				m_bAttachTrigger = GetProperty(tblProperties, PROP_ATTACHTRIGGER, false);
-				m_sReadyField = GetProperty(tblProperties, PROP_READYFIELD, (string)null);
-				m_sReadyValue = GetProperty(tblProperties, PROP_READYVALUE, (string)null);
+				m_sReadyField = GetProperty(tblProperties, PROP_READYFIELD, null);
+				m_sReadyValue = GetProperty(tblProperties, PROP_READYVALUE, null);
 				m_bKeepSent = GetProperty(tblProperties, PROP_KEEPSENT, false);
-				m_sEnhancedField = GetProperty(tblProperties, PROP_ENHANCEDFIELD, (string)null);
+				m_sEnhancedField = GetProperty(tblProperties, PROP_ENHANCEDFIELD, null);
 				m_sEnhancedValue = GetProperty(tblProperties, PROP_ENHANCEDVALUE, "1");
-				m_sCombinedFileNameField = GetProperty(tblProperties, PROP_COMBINEDFILENAME, (string)null);
+				m_sCombinedFileNameField = GetProperty(tblProperties, PROP_COMBINEDFILENAME, null);
 				m_nMaxUnexpected = GetProperty(tblProperties, PROP_MAXUNEXPECTEDERRORS, 0);
 				m_bNoQueueOnError = GetProperty(tblProperties, PROP_NOQUEUEONERROR, false);
 
@@ -910,23 +910,23 @@ namespace com.welnotia.config
 					//PDF convert
 					m_bAutoPrintPCLPDF = GetProperty(tblProperties, PROP_PRINTER_PCLANDPDF, false);
 					m_bAutoPrintTiffs = GetProperty(tblProperties, PROP_PRINTER_TIFFS, false);
-					m_sAutoPrintLetterDir = GetProperty(tblProperties, PROP_PRINTERLETTER_DIR, (string)null);
-					m_sAutoPrintLegalDir = GetProperty(tblProperties, PROP_PRINTERLEGAL_DIR, (string)null);
+					m_sAutoPrintLetterDir = GetProperty(tblProperties, PROP_PRINTERLETTER_DIR, null);
+					m_sAutoPrintLegalDir = GetProperty(tblProperties, PROP_PRINTERLEGAL_DIR, null);
 				}
 				//V4.6 custom pdf parser
 				if(Config.Common.ConfigVersion < 2.8f)
 				{
 					//Encrypted PDF Password
-					m_sPdfPassword = EncryptDecryptPassword(GetProperty(tblProperties, PROP_PDF_PASSWORD, (string)null), false);
+					m_sPdfPassword = EncryptDecryptPassword(GetProperty(tblProperties, PROP_PDF_PASSWORD, null), false);
 				}
 				//V4.9 stamps
-				m_sSignField = GetProperty(tblProperties, PROP_SIGNFIELD, (string)null);
-				m_sSignValue = GetProperty(tblProperties, PROP_SIGNVALUE, (string)null);
-				m_sAuthenticateField = GetProperty(tblProperties, PROP_AUTHENTICATEFIELD, (string)null);
-				m_sAuthenticateValue = GetProperty(tblProperties, PROP_AUTHENTICATEVALUE, (string)null);
-				m_sAppDateField = GetProperty(tblProperties, PROP_APPDATEFIELD, (string)null);
-				m_sAppDateValue = GetProperty(tblProperties, PROP_APPDATEVALUE, (string)null);
-				m_sAppDateFormat = GetProperty(tblProperties, PROP_APPDATEFORMAT, (string)null);
+				m_sSignField = GetProperty(tblProperties, PROP_SIGNFIELD, null);
+				m_sSignValue = GetProperty(tblProperties, PROP_SIGNVALUE, null);
+				m_sAuthenticateField = GetProperty(tblProperties, PROP_AUTHENTICATEFIELD, null);
+				m_sAuthenticateValue = GetProperty(tblProperties, PROP_AUTHENTICATEVALUE, null);
+				m_sAppDateField = GetProperty(tblProperties, PROP_APPDATEFIELD, null);
+				m_sAppDateValue = GetProperty(tblProperties, PROP_APPDATEVALUE, null);
+				m_sAppDateFormat = GetProperty(tblProperties, PROP_APPDATEFORMAT, null);
 			}
 			else
 			{
@@ -942,7 +942,7 @@ namespace com.welnotia.config
 			
 			m_bCombinePCLs = GetProperty(tblProperties, PROP_COMBPCL, true);
 			m_bConvertImages = GetProperty(tblProperties, PROP_CONVERT, false);
-			m_sRecipField = GetProperty(tblProperties, PROP_RECIP, (string)null);
+			m_sRecipField = GetProperty(tblProperties, PROP_RECIP, null);
 			if(m_sRecipField != null && m_sRecipField.Length > 0)
 			{
 				// The recipient field name is trimmed, so leading or trailing spaces from the file
@@ -958,7 +958,7 @@ namespace com.welnotia.config
 			m_listSubjectFields.Clear();
 			// The subject list is cleared first because ParseFields adds to it. The body and PCL
 			// arrays are replaced outright through out parameters.
-			ParseFields(GetProperty(tblProperties, PROP_SUBJECT, (string)null), m_listSubjectFields);
+			ParseFields(GetProperty(tblProperties, PROP_SUBJECT, null), m_listSubjectFields);
 			ParseFields(GetProperty(tblProperties, PROP_BODY, string.Empty), out m_arrBodyFields);
 			ParseFields(GetProperty(tblProperties, PROP_PCLFILES, ".pcl;.prn"), out m_arrPclFiles);
 
@@ -988,7 +988,7 @@ namespace com.welnotia.config
 			m_sMailFrom = GetProperty(tblProperties, PROP_EMAIL_FROM, "noreply@mail.example");
 
 			m_listOmitErrorFields.Clear();
-			ParseFields(GetProperty(tblProperties, PROP_OMITERRORFIELDS, (string)null), m_listOmitErrorFields);
+			ParseFields(GetProperty(tblProperties, PROP_OMITERRORFIELDS, null), m_listOmitErrorFields);
 			m_bOmitFieldsFromErrors = GetProperty(tblProperties, PROP_OMITALLFIELDS, false);
 
 			//v1.0.1 incorrect default value fix
