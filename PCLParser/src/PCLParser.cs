@@ -208,11 +208,11 @@ namespace PCLParser {
         {
           switch (byteIn)
           {
-            case 0x0C: // form feed
+            case PCL.CHAR_FORMFEED:
               page_brk = true;
               break;
 
-            case 0x1B:
+            case PCL.CHAR_ESC:
 
               string sSecond;
 
@@ -424,7 +424,7 @@ namespace PCLParser {
 
       // Read returns fewer bytes at end of file; the unread tail stays zero and the comparison
       // then fails.
-      byte[] byPotentialRasterStart = new byte[4];
+      byte[] byPotentialRasterStart = new byte[PCL.RASTER_START_LEN];
       int nBytes;
 
       nBytes = strm.Read(byPotentialRasterStart, 0, byPotentialRasterStart.Length);
@@ -454,7 +454,7 @@ namespace PCLParser {
 
       long      lCmdStartPos = strm.Position;
 
-      byte[] byPotentialRasterEnd = new byte[3];
+      byte[] byPotentialRasterEnd = new byte[PCL.RASTER_END_LEN];
       int nBytes;
 
       nBytes = strm.Read(byPotentialRasterEnd, 0, byPotentialRasterEnd.Length);
