@@ -130,8 +130,8 @@ namespace PCLParser {
 
       using (MemoryStream strmOut = new MemoryStream(4096)) {
 
-        #region ExtractCoverPage(strFile, (Stream)strmOut);
-        ExtractCoverPage(strFile, (Stream)strmOut);
+        #region ExtractCoverPage(strFile, strmOut);
+        ExtractCoverPage(strFile, strmOut);
         #endregion
 
         #region string strOut = Encoding.ASCII.GetString(strmOut.GetBuffer(), 0, (int)strmOut.Length);
