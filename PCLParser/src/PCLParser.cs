@@ -214,7 +214,7 @@ namespace PCLParser {
 
             case PCL.CHAR_ESC:
 
-              string sSecond;
+              string sSymSet;
 
               #region Raster Data?
               if (rasterOn == true ) {
@@ -249,12 +249,12 @@ namespace PCLParser {
                   bReset = true;
                 else if (IsSingleCommand(strmIn) == true)
                   ;
-                else if (IsSymbolSet(out sSecond, strmIn) == true) {
+                else if (IsSymbolSet(out sSymSet, strmIn) == true) {
 
-                  bSymSetON = ParseSymbolSet(sSecond);
+                  bSymSetON = ParseSymbolSet(sSymSet);
 
-                  if (JIT_SymSets.Contains(sSecond) == false)
-                    JIT_SymSets.Add(sSecond, sSecond);
+                  if (JIT_SymSets.Contains(sSymSet) == false)
+                    JIT_SymSets.Add(sSymSet, sSymSet);
 
                 } else if (IsRasterStart(strmIn) == true) {
                   rasterOn = true;
