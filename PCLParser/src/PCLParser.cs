@@ -616,11 +616,11 @@ namespace PCLParser {
 
               // The bytes between the group and the 'W' end with the decimal payload length, e.g.
               // "120", or "2m120" when other parameters are combined before it.
-              byte[] W = new byte[lCmdPos - strm.Position];
+              byte[] byPayloadLen = new byte[lCmdPos - strm.Position];
 
-              n = strm.Read(W, 0, W.Length);
+              n = strm.Read(byPayloadLen, 0, byPayloadLen.Length);
 
-              string nBytesASCII = Encoding.ASCII.GetString(W);
+              string nBytesASCII = Encoding.ASCII.GetString(byPayloadLen);
               nBytesASCII = nBytesASCII.Substring(nBytesASCII.LastIndexOfAny(PCL_CMDS.ToLower().ToCharArray()) + 1);
 
               nBytes = System.Convert.ToInt32(nBytesASCII);
