@@ -839,7 +839,7 @@ namespace PCLParser {
 
       #region Fields and map local const to instance datas
       char                                                        []CRLF                  = {'\r', '\n'};
-      String                                                      []eolLetters;
+      String                                                      []arrLines;
       CaseInsensitiveHashtable                                    search                  = new CaseInsensitiveHashtable();
       string                                                      valuePairName           = null;
 
@@ -848,11 +848,11 @@ namespace PCLParser {
 
       #region Parsing Variables
       // Splitting on both CR and LF yields empty strings between them; those are skipped below.
-      eolLetters = fromString.Split(CRLF, fromString.Length);
+      arrLines = fromString.Split(CRLF, fromString.Length);
       #endregion
 
       #region Handle field name/value pairs over multiple lines
-      foreach (String s in eolLetters) {
+      foreach (String s in arrLines) {
 
         // Lines that begin with a terminator are skipped rather than parsed as fields.
         if (s.Length > 0 && IsPageTerm(s) == false) {
