@@ -191,7 +191,7 @@ namespace com.welnotia.smtp
 				}
 
 				// Rejected mail has already been bounced, so its spool file is removed here.
-				if (action == SMTPAction.reject || action == 0)
+				if (action == SMTPAction.reject || action == SMTPAction.handled)
 				{
 					File.Delete(mail.MsgFile);
 				}
