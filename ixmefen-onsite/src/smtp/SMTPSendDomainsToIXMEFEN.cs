@@ -27,8 +27,7 @@ namespace com.welnotia.smtp
         {
             // Every message gets SMTPAction.pass regardless of its content, and nothing in this
             // method reports a domain.
-            SMTPAction toReturn = SMTPAction.pass;
-            return toReturn;
+            return SMTPAction.pass;
         }
         #endregion
     }
