@@ -308,7 +308,7 @@ namespace com.welnotia.ixmefen
 		public string CreatePackageStatusFile(PackageReportType type, string sPkgId, IXMEFENServiceWrapper service)
 		{
 			string sDCXreport = service.GetExtendedPackageStatus(sPkgId);
-			if(!sDCXreport.StartsWith("ERROR"))
+			if(!sDCXreport.StartsWith(Constants.WS_RESULT_ERROR))
 			{
 				string sFileName = GetStatusFilename(type,sPkgId,service.Url);
 				if(isArgent())
@@ -329,7 +329,7 @@ namespace com.welnotia.ixmefen
 		public string CreateExtendedPackageStatusFile(PackageReportType type, string sPkgId, IXMEFENServiceWrapper service)
 		{
 			string sDCXreport = service.GetExtendedPackageStatusEx(sPkgId);
-			if(!sDCXreport.StartsWith("ERROR"))
+			if(!sDCXreport.StartsWith(Constants.WS_RESULT_ERROR))
 			{
 				string sFileName = GetStatusFilename(type,sPkgId,service.Url);
 				if(isArgent())
@@ -942,7 +942,7 @@ namespace com.welnotia.ixmefen
 					}
 					// A reply not starting with ERROR carries the site id, which is saved only
 					// when none was stored.
-					if(!sRegRes.StartsWith("ERROR"))
+					if(!sRegRes.StartsWith(Constants.WS_RESULT_ERROR))
 					{
 						m_bRegistered = true;
 						if(m_config.ServiceConf.SiteID == null ||
@@ -1294,7 +1294,7 @@ namespace com.welnotia.ixmefen
 					try
 					{
 						string sPackages = ixmefenService.GetPackageTrackingIds(type);
-						if(!sPackages.StartsWith("ERROR"))
+						if(!sPackages.StartsWith(Constants.WS_RESULT_ERROR))
 						{
 							StringReader sr = new StringReader(sPackages);
 							DataSet ds = new DataSet();
@@ -1733,7 +1733,7 @@ namespace com.welnotia.ixmefen
 									string sSendResult = ixmefenService.SendPackage(
 										package,arrRecipients,true,attachments,null,
 										arrPaperOutRecipients, useInfiniteTimeout);
-									if(sSendResult.ToUpper().StartsWith("ERROR"))
+									if(sSendResult.ToUpper().StartsWith(Constants.WS_RESULT_ERROR))
 									{
 										if(res != SendPackageResult.ServiceVersion)
 										{
