@@ -2270,14 +2270,14 @@ namespace com.welnotia.ixmefen
 			try
 			{
 				RegistryKey reg = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\SDX Onsite",false);
-				string s = (string)reg.GetValue("ImagePath");
+				string sImagePath = (string)reg.GetValue("ImagePath");
 				char[] chars = {'"'};
-				s = s.Trim(chars);
+				sImagePath = sImagePath.Trim(chars);
 				reg.Close();
 				
 				// OnsiteConfig.xml is read from the executable's folder, found through the
 				// service's ImagePath value.
-				string sConfig = Path.GetDirectoryName(s) + "\\OnsiteConfig.xml";
+				string sConfig = Path.GetDirectoryName(sImagePath) + "\\OnsiteConfig.xml";
 				m_config = new OnsiteConfig(sConfig,
 					"SOFTWARE\\SecureDocumentExchange\\onsite");
 				

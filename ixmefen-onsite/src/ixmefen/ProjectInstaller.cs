@@ -158,11 +158,11 @@ namespace com.welnotia.ixmefen
 			// is then not started.
 			if (sInstallDir != null)
 			{
-				string sConOsiteFile = sInstallDir + "\\OnsiteController.exe";
-				if (System.IO.File.Exists(sConOsiteFile))
+				string sControllerFile = sInstallDir + "\\OnsiteController.exe";
+				if (System.IO.File.Exists(sControllerFile))
 				{
 					Process p = new Process();
-					p.StartInfo.FileName = sConOsiteFile;
+					p.StartInfo.FileName = sControllerFile;
 					p.Start();
 				}
 			}
