@@ -99,37 +99,37 @@ namespace com.welnotia.ixmefen
 		/// </summary>
 		internal class PackageCounts
 		{
-			private int m_lTotalPackages=0,m_lPackages=0;
+			private int m_nTotalPackages=0,m_nPackages=0;
 			internal PackageCounts(){}
 			internal void IncPackageCount()
 			{
 				lock(this)
 				{
-					m_lTotalPackages++;
-					m_lPackages++;
+					m_nTotalPackages++;
+					m_nPackages++;
 				}
 			}
 			internal void ResetPackages()
 			{
 				lock(this)
 				{
-					m_lPackages=0;
+					m_nPackages=0;
 				}
 			}
 			internal void ResetTotalPackages()
 			{
 				lock(this)
 				{
-					m_lTotalPackages=0;
+					m_nTotalPackages=0;
 				}
 			}
 			internal int PackageTotal 
 			{
-				get {return m_lTotalPackages;} 
+				get {return m_nTotalPackages;} 
 			}
 			internal int Packages
 			{
-				get {return m_lPackages;}
+				get {return m_nPackages;}
 
 			}
 		}
