@@ -1079,7 +1079,6 @@ namespace com.welnotia.ixmefen
 						// are skipped until a package is sent again.
 						if(m_nTries == 0)
 						{
-							TimerData td = (TimerData)state;
 							bool bFailed = false;
 							try
 							{
@@ -1157,7 +1156,6 @@ namespace com.welnotia.ixmefen
 						// As with pinging, reports pause while sender restarts are pending.
 						if(m_nTries == 0)
 						{
-							TimerData td = (TimerData)state;
 							bool bFailed = false;
 							try
 							{
@@ -1247,7 +1245,6 @@ namespace com.welnotia.ixmefen
 
 				string type = PackageReportTypeStrings[(int)rprtType];
 				string sPackages = ixmefenService.GetPackageTrackingIds(type);
-				DateTimeFormatInfo dfi = new DateTimeFormatInfo();
 				string sName = DateTime.Now.ToUniversalTime().ToString("ddMMyyyyHHmmss");
 
 				StringBuilder sbFile = new StringBuilder();
