@@ -522,16 +522,16 @@ namespace PCLParser {
             strPotentialOrdinate = Encoding.ASCII.GetString(byOrdinate);
 
             //...localize radix char for this command
-            int indexRadixChar;
+            int indexOrdinateChar;
 
-            indexRadixChar = strPotentialOrdinate.IndexOf('x');
-            if (indexRadixChar < 0)
-              indexRadixChar = strPotentialOrdinate.IndexOf('y');
+            indexOrdinateChar = strPotentialOrdinate.IndexOf('x');
+            if (indexOrdinateChar < 0)
+              indexOrdinateChar = strPotentialOrdinate.IndexOf('y');
 
             // forms like: *p+60184yYY contain an embedded y...  
-            if (indexRadixChar >= 0) {
+            if (indexOrdinateChar >= 0) {
 
-              string strFor2ndOrd = strPotentialOrdinate.Substring(indexRadixChar+1, strPotentialOrdinate.Length - (indexRadixChar+1));
+              string strFor2ndOrd = strPotentialOrdinate.Substring(indexOrdinateChar+1, strPotentialOrdinate.Length - (indexOrdinateChar+1));
 
               // e.g. "*p1497x27852068y"
               if (strFor2ndOrd.Length > 0) {
@@ -545,7 +545,7 @@ namespace PCLParser {
                   X = ord2ndExtract;
               }
 
-              strPotentialOrdinate = strPotentialOrdinate.Substring(0, indexRadixChar);
+              strPotentialOrdinate = strPotentialOrdinate.Substring(0, indexOrdinateChar);
 
               #region Relocate Ordinate Value
               if (strPotentialOrdinate.Length > 0) {
@@ -840,10 +840,10 @@ namespace PCLParser {
       #region Fields and map local const to instance datas
       char                                                        []CRLF                  = {'\r', '\n'};
       String                                                      []arrLines;
-      CaseInsensitiveHashtable                                    search                  = new CaseInsensitiveHashtable();
+      CaseInsensitiveHashtable                                    mapFields               = new CaseInsensitiveHashtable();
       string                                                      valuePairName           = null;
 
-      char                                                        []KEEPGOING             = {';'};
+      char                                                        []VALUE_DELIM           = {';'};
       #endregion
 
       #region Parsing Variables
@@ -870,12 +870,12 @@ namespace PCLParser {
 
             if (valuePairName.Length > 0) {
 
-              ArrayList             listValues = (ArrayList)search[valuePairName];
+              ArrayList             listValues = (ArrayList)mapFields[valuePairName];
 
               if (listValues == null) {
 
                 listValues = new ArrayList();
-                search[valuePairName] = listValues;
+                mapFields[valuePairName] = listValues;
               }
 
               // A name with nothing after the delimiter is still recorded, with an empty value
@@ -900,12 +900,12 @@ namespace PCLParser {
                   &&  (valuePairName.Length > 0)
         ) {
 
-              ArrayList     listValues = (ArrayList)search[valuePairName];
+              ArrayList     listValues = (ArrayList)mapFields[valuePairName];
 
               if (listValues == null)
               {
                 listValues = new ArrayList();
-                search[valuePairName] = listValues;
+                mapFields[valuePairName] = listValues;
               }
 
               if (listValues.Count > 0) {
@@ -915,7 +915,7 @@ namespace PCLParser {
                 // "a" and adds "b" and "c".
                 if (strFieldValue.IndexOf(';') > 0) {
 
-                  string[]  vals = strFieldValue.Split(KEEPGOING);
+                  string[]  vals = strFieldValue.Split(VALUE_DELIM);
 
                   listValues[listValues.Count - 1] = listValues[listValues.Count - 1] + System.Environment.NewLine + vals[0];
 
@@ -948,13 +948,13 @@ namespace PCLParser {
       // Output form: "FieldCount=N;" then ";name=value" per value, so two fields with one value
       // each give "FieldCount=2;;A=1;B=2".
       buff.Append("FieldCount=");
-      buff.Append(search.Count);
+      buff.Append(mapFields.Count);
 
-      if (search.Count > 0)
-        buff.Append(KEEPGOING[0]);
+      if (mapFields.Count > 0)
+        buff.Append(VALUE_DELIM[0]);
 
       // Field order follows the hashtable and is not the order of the page.
-      foreach (DictionaryEntry de in search) {
+      foreach (DictionaryEntry de in mapFields) {
 
         valuePairName = (String)de.Key;
 
@@ -965,14 +965,14 @@ namespace PCLParser {
         {
           foreach(string strVal in listValues) {
 
-            buff.Append(KEEPGOING[0]);
+            buff.Append(VALUE_DELIM[0]);
             buff.Append(valuePairName);
             buff.Append('=');
             buff.Append(strVal);
           }
         } else {
 
-          buff.Append(KEEPGOING[0]);
+          buff.Append(VALUE_DELIM[0]);
           buff.Append(valuePairName);
           buff.Append('=');
           // A field with no values still appears, with a single space as its value.
@@ -993,9 +993,9 @@ namespace PCLParser {
         if (sFieldValue.IndexOf(';') > 0)
         {
           string[] vals;
-          char []  KEEPGOING = {';'};
+          char []  VALUE_DELIM = {';'};
 
-          vals = sFieldValue.Split(KEEPGOING);
+          vals = sFieldValue.Split(VALUE_DELIM);
 
           listValues.AddRange(vals);
         }
