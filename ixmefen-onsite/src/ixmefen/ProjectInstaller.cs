@@ -28,9 +28,9 @@ namespace com.welnotia.ixmefen
 			m_InstallerMain.FailCountResetTime = 24 * 60 * 60;
 			// First and second failures restart the service after 60000 ms (one minute); the third
 			// failure and later take no action.
-			m_InstallerMain.FailureActions.Add(new FailureAction((RecoverAction)Enum.Parse(typeof(RecoverAction), RecoverAction.RestartService.ToString()), 60000));
-			m_InstallerMain.FailureActions.Add(new FailureAction((RecoverAction)Enum.Parse(typeof(RecoverAction), RecoverAction.RestartService.ToString()), 60000));
-			m_InstallerMain.FailureActions.Add(new FailureAction((RecoverAction)Enum.Parse(typeof(RecoverAction), RecoverAction.NoAction.ToString()), 0));
+			m_InstallerMain.FailureActions.Add(new FailureAction(RecoverAction.RestartService, 60000));
+			m_InstallerMain.FailureActions.Add(new FailureAction(RecoverAction.RestartService, 60000));
+			m_InstallerMain.FailureActions.Add(new FailureAction(RecoverAction.NoAction, 0));
 		}
 
 		/// <summary>
