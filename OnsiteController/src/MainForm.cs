@@ -226,8 +226,8 @@ namespace com.welnotia.ixmefen.OnsiteController
 			m_tabCtrlWatch.SelectedTab = m_tabBasic;
 			try
 			{
-				string sWare = "SYSTEM\\CurrentControlSet\\Services\\Print Distributor 3";
-				RegistryKey key = Registry.LocalMachine.OpenSubKey( sWare, false );
+				string sPD3ServiceKey = "SYSTEM\\CurrentControlSet\\Services\\Print Distributor 3";
+				RegistryKey key = Registry.LocalMachine.OpenSubKey( sPD3ServiceKey, false );
 				if ( key != null )
 				{
 					string imageName = (string)key.GetValue( "ImagePath" );
