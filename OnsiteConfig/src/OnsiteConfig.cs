@@ -287,7 +287,7 @@ namespace com.welnotia.config
                               }
 
                               // file saved new file becomes current version
-                              Common.FileVersion = ++Common.FileVersion;
+                              ++Common.FileVersion;
 
                               SaveXML(ConfigPath);
                               Common.ConfigVersion = CommonConfig.CONFIG_VERSION;
